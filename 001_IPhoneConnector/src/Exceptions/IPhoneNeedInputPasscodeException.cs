@@ -1,0 +1,7 @@
+namespace IPhoneConnector.Exceptions
+{
+    public class IPhoneNeedInputPasscodeException : BaseIPhoneConnectorException
+    {
+        public IPhoneNeedInputPasscodeException() : base("Message_Ex_NeedInputPasscode", new string[0]) { }
+    }
+}

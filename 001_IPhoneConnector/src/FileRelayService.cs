@@ -1,0 +1,302 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using ToolsHelper.Plist;
+namespace IPhoneConnector
+{
+    public class FileRelayService
+    {
+        private IntPtr _service = IntPtr.Zero;
+        protected int socket_fd;
+        private bool _fileRelayStatus;
+
+        public bool FileRelayStatus
+        {
+            set { _fileRelayStatus = value; }
+            get { return _fileRelayStatus; }
+        }
+
+        private bool _used;
+
+        public bool Used
+        {
+            set { _used = value; }
+            get { return _used; }
+        }
+
+
+        private object sendReques = new object();
+
+        private object readReply = new object();
+
+        public FileRelayService(IPhone iphone)
+        {
+            IntPtr deviceHandle = iphone.DeviceHandle;
+            if (AppleMobileDeviceAPI.AMDeviceConnect(deviceHandle) == 0)
+            {
+                if (AppleMobileDeviceAPI.AMDeviceStartSession(deviceHandle) == 0)
+                {
+                    int serviceResult = AppleMobileDeviceAPI.AMDeviceStartService(
+                        deviceHandle, "com.apple.mobile.file_relay", ref _service, IntPtr.Zero
+                    );
+                    if (serviceResult == 0)
+                    {
+                        socket_fd = AppleMobileDeviceAPI.AMDServiceConnectionCreate(
+                            _service, IntPtr.Zero, IntPtr.Zero
+                        );
+                        if (socket_fd != 0)
+                        {
+                            FileRelayStatus = true;
+                        }
+                        else
+                        {
+                            FileRelayStatus = false;
+                        }
+                    }
+                    AppleMobileDeviceAPI.AMDeviceStopSession(deviceHandle);
+                    Used = false;
+                }
+                else
+                {
+                    FileRelayStatus = false;
+                }
+                AppleMobileDeviceAPI.AMDeviceDisconnect(deviceHandle);
+            }
+            else
+            {
+                FileRelayStatus = false;
+            }
+        }
+
+        public bool StopFileRelayService()
+        {
+            if (FileRelayStatus)
+            {
+                int reslult = AppleMobileDeviceAPI.AMDServiceConnectionInvalidate(new IntPtr(socket_fd));
+
+                if (reslult == 0)
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            else
+            {
+                return false;
+            }
+        }
+
+        public bool GetFiles(string name, string filePath)
+        {
+            List<object> set = new List<object>();
+            set.Add(name);
+            return GetFiles(set, filePath);
+        }
+
+        public bool GetFiles(List<object> set, string filePath)
+        {
+            if (Used)
+            {
+                return false;
+            }
+            else
+            {
+                Used = true;
+            }
+            Dictionary<string, object> dic = new Dictionary<string, object>();
+            dic["Sources"] = set;
+
+            string xmlMessage = PListReadWrite.writeXml(dic);
+            if (SendXMLReques(xmlMessage))
+            {
+                byte[] replay = ReadXMLReply();
+                if (replay != null)
+                {
+                    object o = null;
+                    try
+                    {
+                        o = PListReadWrite.readPlist(replay);
+                    }
+                    catch
+                    {
+                        o = null;
+                    }
+
+                    if ((o != null) && o is Dictionary<string, object>)
+                    {
+                        Dictionary<string, object> rep = o as Dictionary<string, object>;
+                        if (rep.ContainsKey("Error"))
+                        {
+                            return false;
+                        }
+                        if (File.Exists(filePath))
+                        {
+                            File.Delete(filePath);
+                        }
+
+                        using (Stream fileStream = File.OpenWrite(filePath))
+                        {
+                            try
+                            {
+                                byte[] xmlLenByte = new byte[124288];
+                                while (true)
+                                {
+                                    int flag = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
+                                        socket_fd, xmlLenByte, xmlLenByte.Length
+                                    );
+
+                                    if (flag <= 0)
+                                    {
+                                        break;
+                                    }
+
+                                    fileStream.Write(xmlLenByte, 0, flag);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                Console.WriteLine(
+                                    "FileRelay Get Files Error. Exception:" + ex.Message
+                                );
+                                ToolsHelper.SysLog.LogMessager.WriteInfo(
+                                    "FileRelay Get Files Error. Exception:" + ex.Message
+                                );
+                                return false;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+            }
+
+            return true;
+        }
+
+        protected bool SendXMLReques(string message)
+        {
+            bool bFlag = false;
+            lock (sendReques)
+            {
+                byte[] XMLbyte = System.Text.Encoding.UTF8.GetBytes(message);
+                int xmlLen = XMLbyte.Length;
+                byte[] bytes = BitConverter.GetBytes(xmlLen);
+
+                bytes = BigEndianBitConverter.ReverseBytes(bytes, 0, 4);
+                if (AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_fd, bytes, 4) == 4)
+                {
+                    if (
+                        AppleMobileDeviceAPI.AMDServiceConnectionSend(
+                            socket_fd, XMLbyte, XMLbyte.Length
+                        ) == xmlLen)
+                    {
+                        bFlag = true;
+                    }
+                    else
+                    {
+                        bFlag = false;
+                    }
+                }
+                else
+                {
+                    bFlag = false;
+                }
+            }
+            return bFlag;
+        }
+
+        protected byte[] ReadXMLReply()
+        {
+            lock (readReply)
+            {
+                byte[] bytes = null;
+                byte[] num = new byte[4];
+
+                int flag = AppleMobileDeviceAPI.AMDServiceConnectionReceive(socket_fd, num, 4);
+
+                if (flag != 4)
+                {
+                    return bytes;
+                }
+
+                int xmlLen = BitConverter.ToInt32(ReByte(num), 0);
+                int allFlag = 0;
+                if (xmlLen > 0)
+                {
+                    List<byte> bytelist = new List<byte>();
+                    byte[] xmlbytes = null;
+                    try
+                    {
+                        xmlbytes = new byte[xmlLen];
+                        allFlag = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
+                            socket_fd, xmlbytes, xmlLen
+                        );
+                    }
+                    catch
+                    {
+                        xmlbytes = null;
+                    }
+
+                    if (xmlbytes == null)
+                    {
+                        return null;
+                    }
+
+                    if (allFlag == xmlLen)
+                    {
+                        bytes = xmlbytes;
+                    }
+                    else
+                    {
+                        while (true)
+                        {
+                            if (allFlag <= 0)
+                            {
+                                break;
+                            }
+                            for (int i = 0; i < allFlag; i++)
+                            {
+                                bytelist.Add(xmlbytes[i]);
+                            }
+                            if (allFlag == xmlLen)
+                            {
+                                break;
+                            }
+                            else
+                            {
+                                xmlLen = xmlLen - allFlag;
+                                xmlbytes = new byte[xmlLen];
+                                allFlag = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
+                                    socket_fd, xmlbytes, xmlLen
+                                );
+                            }
+                        }
+                        bytes = bytelist.ToArray();
+                    }
+                }
+                return bytes;
+            }
+        }
+
+        private byte[] ReByte(byte[] SourceByte)
+        {
+            byte[] b = new byte[SourceByte.Length];
+            if (SourceByte != null && SourceByte.Length > 0)
+            {
+                int n = SourceByte.Length - 1;
+                for (int i = 0; i < SourceByte.Length; i++)
+                {
+                    b[i] = SourceByte[n];
+                    n--;
+                }
+            }
+            return b;
+        }
+    }
+}
