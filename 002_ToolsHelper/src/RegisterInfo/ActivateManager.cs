@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using ToolsHelper.AESManager;
+using ToolsHelper.WindowAPI;
 using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
 using System.Diagnostics;

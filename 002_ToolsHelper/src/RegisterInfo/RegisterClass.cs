@@ -8,6 +8,7 @@ using ToolsHelper.Plist;
 using ToolsHelper.Entity;
 using ToolsHelper.KeygenKey;
 using ToolsHelper.Enum;
+using ToolsHelper.WindowAPI;
 namespace ToolsHelper.RegisterInfo
 {
     /// <summary>

@@ -54,7 +54,7 @@ namespace SyncPhotoUI.Utilities
         {
             // Reads the per-user channel file, restoring it from the install folder when it is
             // missing or unreadable, and fills AffiliationItem only if the file verifies.
-            string curUser = CommonTools.GetAPPDATAPath();
+            string curUser = ToolsHelper.Tool.CommonTools.GetAPPDATAPath();
             if (string.IsNullOrEmpty(curUser))
             {
                 return;

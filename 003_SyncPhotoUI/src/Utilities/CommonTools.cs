@@ -11,7 +11,6 @@ using System.Runtime.ConstrainedExecution;
 using System.Security.Permissions;
 using System.Diagnostics;
 using Microsoft.Win32;
-using System.ServiceProcess;
 using System.Windows.Forms;
 using Path = System.IO.Path;
 using ToolsHelper.SysLog;
@@ -21,7 +20,7 @@ using SyncPhotoUI.View.Windows;
 using SyncPhotoUI.View.Window;
 using System.Windows.Controls;
 using ToolsHelper.RegisterInfo;
-using ToolsHelper.Tool;
+using ToolsHelper.WindowAPI;
 
 
 namespace SyncPhotoUI.Utilities

@@ -1,15 +1,7 @@
-using ImobiePodLib.CPod;
-using ImobiePodLib.Entities;
-using ImobiePodLib.PodImage;
 using SyncPhotoUI.Animation;
-using SyncPhotoUI.Configuration;
-using SyncPhotoUI.ImobiePhoto;
 using SyncPhotoUI.View;
-using SyncPhotoUI.View.CustomControl;
-using SyncPhotoUI.View.Panel;
 using SyncPhotoUI.View.Windows;
 using SyncPhotoUI.ViewModel;
-using SyncPhotoUI.View.UCEndPages;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Threading;

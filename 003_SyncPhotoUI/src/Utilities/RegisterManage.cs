@@ -172,7 +172,7 @@ namespace SyncPhotoUI.Utilities
             json.Append("}");
 
             //2>注册
-            calrivio_validationPortClient activate_lience_Client = new calrivio_validationPortClient();
+            imobie_validationPortClient activate_lience_Client = new imobie_validationPortClient();
             string result = "";
             try
             {
@@ -246,7 +246,7 @@ namespace SyncPhotoUI.Utilities
                     string dllPath = Path.Combine(appPath, "iActivate.dll");
                     if (File.Exists(dllPath))
                     {
-                        bool signedDll = CommonTools.GetNameOfSigner(dllPath, "calriVio Co., Ltd");
+                        bool signedDll = ToolsHelper.Tool.CommonTools.GetNameOfSigner(dllPath, "calriVio Co., Ltd");
                         if (signedDll)
                         {
                             KeyState keyState = CheckRegKey(regkey);
@@ -429,7 +429,7 @@ namespace SyncPhotoUI.Utilities
         /// <returns></returns>
         public static string GetRoamingCatalogue()
         {
-            string configFilePath = CommonTools.GetAPPDATAPath();
+            string configFilePath = ToolsHelper.Tool.CommonTools.GetAPPDATAPath();
 
             return configFilePath;
         }
@@ -672,7 +672,7 @@ namespace SyncPhotoUI.Utilities
                             string cpuid = GetComputerCpuID();
                             if (!string.IsNullOrEmpty(cpuid))
                             {
-                                calrivio_validationPortClient client = new calrivio_validationPortClient();
+                                imobie_validationPortClient client = new imobie_validationPortClient();
                                 string verifyResult = client.validation_licence(encryRegKey, cpuid);
                                 result = MatchOnlineVerifyResult(verifyResult);
                             }

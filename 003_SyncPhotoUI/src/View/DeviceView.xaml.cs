@@ -4,19 +4,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using ImobiePodLib;
-using ImobiePodLib.Parsers.Photo;
-using NamePipe.Client;
-using ReportPipeCommon;
 using SyncPhotoUI.Controls;
 using SyncPhotoUI.View.Dialog;
 using SyncPhotoUI.ViewModel;
 using SyncPhotoUI.ViewModel.Dialog;
-using ToolsHelper.XmlLib.SettingsLib;
 using System.Windows.Input;
-using PhotoTransResProvider;
-using ToolsHelper.CommTools;
-using ResolutionAdapter;
-using ImobiePodLib.Device;
 
 namespace SyncPhotoUI.View
 {

@@ -1,6 +1,5 @@
 using SyncPhotoUI.Utilities;
 using SyncPhotoUI.View.Dialog;
-using SyncPhotoUI.View.User;
 using SyncPhotoUI.View.Window;
 using SyncPhotoUI.ViewModel;
 using System;
@@ -15,6 +14,7 @@ using System.IO;
 using System.Windows.Interop;
 using ToolsHelper.RegisterInfo;
 using SyncPhotoUI.verifyonline;
+using AESManager = SyncPhotoUI.Utilities.AESManager;
 using SyncPhotoUI.Controls;
 
 
@@ -26,7 +26,7 @@ namespace SyncPhotoUI.View
     public partial class MainWindow : System.Windows.Window
     {
         public bool IsLoadWindow = false;
-        public DowniTunesType downiTunes = null;
+        public DowniTunesType downiTunes = DowniTunesType.None;
         public bool IsInputError = false;
 
         public MainWindow()
@@ -423,7 +423,7 @@ namespace SyncPhotoUI.View
                                 if (sOldRegister == "true" && sConsumerInfo != null)
                                 {
                                     string resultXml = "";
-                                    calrivio_validationPortClient client = new calrivio_validationPortClient();
+                                    imobie_validationPortClient client = new imobie_validationPortClient();
                                     resultXml = client.relevance_licence(sConsumerInfo, "phototrans");
                                     bool isTrueResultXML = RegisterManage.MatchReplaceResult(resultXml, sConsumerInfo);
                                     if (isTrueResultXML)

@@ -16,15 +16,12 @@ using SyncPhotoUI.Controls;
 using SyncPhotoUI.ViewModel;
 using System.Collections;
 using ImobiePodLib;
-using ImobiePodLib.Backup;
 using Microsoft.Win32;
-using ImobiePodLib.Parsers;
 using ToolsHelper.SysLog;
 using ImobiePodLib.Parsers.Photo;
 using SyncPhotoUI.Utilities.DragSelectHelper;
 using ToolsHelper;
 using System.Diagnostics;
-using ImobiePodLib.Connector;
 
 namespace SyncPhotoUI.View
 {

@@ -1,9 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using CalrivioPodLib;
 using System.Windows.Media.Animation;
-using ToolsHelper;
+using RegisterInfo = ToolsHelper.RegisterInfo;
 using System.Windows.Forms;
 
 namespace SyncPhotoUI.View
@@ -11,7 +10,7 @@ namespace SyncPhotoUI.View
     /// <summary>
     /// SplashWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class SplashWindow : Window
+    public partial class SplashWindow : System.Windows.Window
     {
         public bool IsStopAnimation = false;
         public SplashWindow()

@@ -154,7 +154,7 @@ namespace SyncPhotoUI.ViewModel
             }
 
             //检查相册英文名中是否包含特殊字符
-            if ((AlbumName).CheckSpecialChar())
+            if (CommonTools.CheckSpecialChar(AlbumName))
             {
                 // The list of forbidden characters is appended literally after the localized text,
                 // so it reads the same in every language.

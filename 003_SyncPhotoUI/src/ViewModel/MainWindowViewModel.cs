@@ -6,24 +6,18 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ToolsHelper;
+using SysLog = ToolsHelper.SysLog;
 using ImobiePodLib.CPod;
 using SyncPhotoUI.View;
-using SyncPhotoUI.Resource;
 using SyncPhotoUI.Command;
 using SyncPhotoUI.Animation;
 using SyncPhotoUI.Utilities;
 using SyncPhotoUI.ViewModel;
-using SyncPhotoUI.View.Control;
-using SyncPhotoUI.Command.Events;
 using SyncPhotoUI.View.Window;
-using SyncPhotoUI.ViewModel.ViewControlViewModel;
 using System.Windows.Input;
 using ImobiePodLib.Parsers.Photo;
 using SyncPhotoUI.ViewModel.Dialog;
 using SyncPhotoUI.View.Dialog;
-using SyncPhotoUI.View.Window.Options;
-using SyncPhotoUI.Command.Download;
 
 namespace SyncPhotoUI.ViewModel
 {
@@ -285,7 +279,7 @@ namespace SyncPhotoUI.ViewModel
                     string appName = ((object)softwareinfo.ProgramBaseInfo.AppName).ToString();
                     // Reads the CleanMaxVersion key from the section named after the application,
                     // into a 300-character buffer. A missing key leaves the buffer empty.
-                    ToolsHelper.Tool.Win32API.GetPrivateProfileString(appName, "CleanMaxVersion", null, version, 300, iMobieConfigPath);
+                    ToolsHelper.WindowAPI.Win32API.GetPrivateProfileString(appName, "CleanMaxVersion", null, version, 300, iMobieConfigPath);
 
                     if (version != null && !string.IsNullOrEmpty(version.ToString()))
                     {
@@ -548,9 +542,9 @@ namespace SyncPhotoUI.ViewModel
                     {
                         foreach (var item in ownWindows)
                         {
-                            if (item is Window)
+                            if (item is System.Windows.Window)
                             {
-                                Window current_ = item as Window;
+                                System.Windows.Window current_ = item as System.Windows.Window;
                                 current_.Close();
                             }
 

@@ -17,7 +17,7 @@ namespace SyncPhotoUI.ViewModel {
     using System.Threading;
     using System.Windows;
     using System.Windows.Controls;
-    using ToolsHelper;
+    using SysLog = ToolsHelper.SysLog;
 
     /// <summary>
     /// Holds the album side menu and the content control, which shows either the album overview or
@@ -273,7 +273,7 @@ namespace SyncPhotoUI.ViewModel {
                                 Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                                 {
                                     MessageView msgView = new MessageView(true);
-                                    msgView.Owner = (Window)MainWindowManager.CreateInstence().MainWindowObject;
+                                    msgView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
                                     string message = LanguageResManager.GetResourceValue("MSG_Loading");
                                     MessageViewModel viewModel = new MessageViewModel(message);
                                     viewModel.IsRefreshDate = true;

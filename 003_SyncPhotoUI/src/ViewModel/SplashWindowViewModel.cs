@@ -45,7 +45,7 @@ namespace SyncPhotoUI.ViewModel
             if (splashwindow != null)
             {
 				LogMessager.WriteInfo("Get Imobile Device Log Path");
-                string appdatapath = CommonTools.GetAPPDATAPath();
+                string appdatapath = ToolsHelper.Tool.CommonTools.GetAPPDATAPath();
                 // The device log path is only set when the app data path is non-empty.
                 if (!string.IsNullOrEmpty(appdatapath))
                 {

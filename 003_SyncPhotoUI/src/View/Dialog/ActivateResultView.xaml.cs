@@ -13,7 +13,7 @@ using SyncPhotoUI.Utilities;
 namespace SyncPhotoUI.View.Dialog
 {
     //保证提示框移动
-    public partial class ActivateResultView : Window
+    public partial class ActivateResultView : System.Windows.Window
     {
         //关闭窗体事件
         public delegate void ChildWindowClosingHandler();
@@ -93,7 +93,7 @@ namespace SyncPhotoUI.View.Dialog
         //最小化按钮事件
         private void MinBtn_Click(object sender, RoutedEventArgs e)
         {
-            (Owner as Window).WindowState = WindowState.Minimized;
+            (Owner as System.Windows.Window).WindowState = WindowState.Minimized;
         }
 
         //标题栏被按下

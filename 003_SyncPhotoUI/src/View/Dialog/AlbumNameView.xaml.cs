@@ -16,7 +16,7 @@ namespace SyncPhotoUI.View.Dialog
     /// <summary>
     /// AlbumNameView.xaml 的交互逻辑
     /// </summary>
-    public partial class AlbumNameView : Window
+    public partial class AlbumNameView : System.Windows.Window
     {
         public AlbumNameView()
         {   
@@ -74,7 +74,7 @@ namespace SyncPhotoUI.View.Dialog
         //最小化按钮事件
         private void MinBtn_Click(object sender, RoutedEventArgs e)
         {
-            (Owner as Window).WindowState = WindowState.Minimized;
+            (Owner as System.Windows.Window).WindowState = WindowState.Minimized;
         }
 
         //标题栏被按下

@@ -6,24 +6,18 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
-using ComApi.AirSync.Model;
-using ComApi.Utilities.WPF.TextInput;
 using Microsoft.Win32;
 using SyncPhotoUI.Utilities;
 using SyncPhotoUI.ViewModel.Dialog;
-using ToolsHelper.CommTools;
 using ToolsHelper.RegisterInfo;
-using ToolsHelper.SecurityTools;
-using ToolsHelper.XmlLib.SettingsLib;
 using System.Diagnostics;
-using Manager;
 
 namespace SyncPhotoUI.View.Dialog
 {
     /// <summary>
     /// Interaction logic for ExportDialog.xaml
     /// </summary>
-    public partial class ExportDialog : Window
+    public partial class ExportDialog : System.Windows.Window
     {
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {

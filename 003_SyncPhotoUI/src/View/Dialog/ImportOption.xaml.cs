@@ -11,7 +11,7 @@ namespace SyncPhotoUI.View.Dialog
     /// <summary>
     /// ImportOption.xaml 的交互逻辑
     /// </summary>
-    public partial class ImportOption : Window
+    public partial class ImportOption : System.Windows.Window
     {
         public bool IsOptionResult = false;
         public string OptionValue = "images";

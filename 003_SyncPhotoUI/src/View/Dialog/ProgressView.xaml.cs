@@ -10,7 +10,7 @@ namespace SyncPhotoUI.View.Dialog
     /// <summary>
     /// ProgressView.xaml 的交互逻辑
     /// </summary>
-    public partial class ProgressView : Window
+    public partial class ProgressView : System.Windows.Window
     {
         public ProgressView()
         {

@@ -8,7 +8,7 @@ using SyncPhotoUI.Utilities;
 
 namespace SyncPhotoUI.View.Dialog
 {
-    public partial class ReplaceRegisterDialog : Window
+    public partial class ReplaceRegisterDialog : System.Windows.Window
     {
         public ReplaceRegisterDialog(string prompt)
         {

@@ -10,7 +10,7 @@ namespace SyncPhotoUI.View.Dialog
     /// <summary>
     /// Interaction logic for SyncProgressView.xaml
     /// </summary>
-    public partial class SyncProgressView : Window
+    public partial class SyncProgressView : System.Windows.Window
     {      
         public SyncProgressView()
         {

@@ -12,9 +12,6 @@ using System.Windows.Media.Effects;
 
 using SyncPhotoUI.Controls;
 using SyncPhotoUI.Utilities;
-using SyncPhotoUI.Drawing;
-using SyncPhotoUI.model;
-using JWTools;
 
 
 namespace SyncPhotoUI.View.Dialog
@@ -22,7 +19,7 @@ namespace SyncPhotoUI.View.Dialog
     /// <summary>
     /// UpdateLicenseView.xaml 的交互逻辑
     /// </summary>
-    public partial class UpdateLicenseView : Window
+    public partial class UpdateLicenseView : System.Windows.Window
     {
 
         private MainWindow _mainwindow = null;
@@ -134,7 +131,7 @@ namespace SyncPhotoUI.View.Dialog
             {
                 string result = "";
 
-                verifyonline.calrivio_validationPortClient vc = new SyncPhotoUI.verifyonline.calrivio_validationPortClient();
+                verifyonline.imobie_validationPortClient vc = new SyncPhotoUI.verifyonline.imobie_validationPortClient();
                 result = vc.relevance_licence(strInfo, "phototrans");
 
                 bool isReplace = RegisterManage.MatchReplaceResult(result, strInfo);

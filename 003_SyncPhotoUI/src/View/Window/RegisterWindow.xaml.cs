@@ -12,7 +12,6 @@ using System.Media;
 using SyncPhotoUI.View.Dialog;
 using System.Threading;
 using ToolsHelper.RegisterInfo;
-using SyncPhotoUI.Action;
 using ToolsHelper.SysLog;
 
 

@@ -3,17 +3,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using SyncPhotoUI.Models;
 using SyncPhotoUI.ViewModel;
 using SyncPhotoUI.ViewModel.Window;
 using SyncPhotoUI.Controls;
 using System.Drawing;
 using System.Windows.Threading;
 using System.Resources;
-using SyncPhotoUI.Providers;
 using ToolsHelper;
 using SyncPhotoUI.Utilities;
-using SyncPhotoUI.Logs;
 
 namespace SyncPhotoUI.View.Window
 {

@@ -3,10 +3,8 @@ using System.Windows.Input;
 using SyncPhotoUI.Utilities;
 using System.ComponentModel;
 using System.Windows;
-using ImobiePodLib.Entities;
 using ImobiePodLib.CommonEnum;
 using ImobiePodLib.Transfer;
-using ImobiePodLib.Transfer.MediaTrans;
 using SyncPhotoUI.Command;
 using SyncPhotoUI.View.Dialog;
 namespace SyncPhotoUI.ViewModel.Dialog

@@ -1,5 +1,4 @@
 using System;
-using CalrivioPodLib.Transfer.MediaTrans.PhotoTrans;
 using System.Windows.Media.Effects;
 using System.Windows;
 using SyncPhotoUI.View;
@@ -7,13 +6,9 @@ using SyncPhotoUI.Controls;
 using SyncPhotoUI.Utilities;
 using SyncPhotoUI.View.Dialog;
 using System.Windows.Threading;
-using CalrivioPodLib.Transfer;
-using SyncPhotoUI.AppDownload;
-using CalrivioPodLib.Transfer.MediaTrans.Present;
 using System.ServiceModel;
-using CalrivioPodLib.Transfer.MediaTrans;
+using ImobiePodLib.Transfer.MediaTrans;
 using System.Windows.Interop;
-using SyncPhotoUI.View.Control;
 
 namespace SyncPhotoUI.ViewModel.Dialog
 {

@@ -10,7 +10,6 @@ using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using SyncPhotoUI.Command;
 using SyncPhotoUI.View.Dialog;
-using SyncPhotoUI.View.Sidebar;
 using SyncPhotoUI.View.Window;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -18,22 +17,14 @@ using Microsoft.Win32;
 using SyncPhotoUI.ViewModel.Window;
 using SyncPhotoUI.ViewModel.Dialog;
 using SyncPhotoUI.Utilities;
-using CalrivioPodLib.Transfer.Util.Photo;
+using ImobiePodLib.Transfer.Util.Photo;
 using ToolsHelper.SysLog;
-using DeviceInfo;
-using xPhoneInfo = SyncPhotoUI.Utilities.PhoneInfo;
 using IPhoneConnector;
-using CalrivioPodLib.Transfer.Common;
-using IPhoneConnector.PodInterface;
-using IPhoneConnector.ITunesInterface;
-using SyncPhotoUI.CommunicationService;
 using System.Windows.Threading;
 using System.Drawing;
 using System.Drawing.Imaging;
 using SyncPhotoUI.ViewModel;
-using SyncPhotoUI.Model;
 using System.Media;
-using CalrivioPodLib.Transfer.Util;
 namespace SyncPhotoUI.ViewModel.Window
 {
     /// <summary>

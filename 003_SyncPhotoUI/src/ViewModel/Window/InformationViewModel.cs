@@ -10,9 +10,6 @@ using SyncPhotoUI.Command;
 using SyncPhotoUI.Utilities;
 using SyncPhotoUI.View;
 using SyncPhotoUI.View.Windows;
-using SyncPhotoUI.ViewModel.Panel;
-using SyncPhotoUI.Configuration;
-using SyncPhotoUI.Operation;
 using System.Windows.Controls;
 using ToolsHelper.RegisterInfo;
 

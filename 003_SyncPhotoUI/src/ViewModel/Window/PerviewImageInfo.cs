@@ -1,5 +1,4 @@
 using System.Windows.Media.Imaging;
-using Trans;
 
 namespace SyncPhotoUI.ViewModel.Window
 {

@@ -1,0 +1,12 @@
+namespace SyncPhotoUI.PortableDevice
+{
+    /// <summary>
+    /// Result of looking up the WIA devices.
+    /// </summary>
+    public enum EnumDevice
+    {
+        Success,
+        NoDevices,
+        RegSvrError
+    }
+}
