@@ -60,8 +60,14 @@ namespace ToolsHelper.RegisterInfo
         /// <summary>Adds the number of photos deleted to the device's delete count.</summary>
         public void WriteIniDeleteNumByKey(string serialNumber, int add)
         {
-            int used = Math.Max(ReadCount(serialNumber, RegKeyEnum.Count_Delete_Enum), 0);
-            Win32API.WritePrivateProfileString(serialNumber, RegKeyEnum.Count_Delete_Enum.ToString(), (used + add).ToString(), GetDeviceIniPath());
+            WriteIniNumByKey(serialNumber, RegKeyEnum.Count_Delete_Enum, add);
+        }
+
+        /// <summary>Adds the number of photos that went through to one of the device's counts.</summary>
+        public void WriteIniNumByKey(string serialNumber, RegKeyEnum counter, int add)
+        {
+            int used = Math.Max(ReadCount(serialNumber, counter), 0);
+            Win32API.WritePrivateProfileString(serialNumber, counter.ToString(), (used + add).ToString(), GetDeviceIniPath());
         }
 
         private static int ReadCount(string serialNumber, RegKeyEnum counter)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
@@ -92,6 +93,17 @@ namespace SyncPhotoUI.View
                     if ((Math.Abs(currentPosition.X - _lastMouseDown.X) > 20.0) ||
                         (Math.Abs(currentPosition.Y - _lastMouseDown.Y) > 20.0))
                     { 
+                        _isStartDray = true;
+                        // The selected photos are copied to the session temp folder and those
+                        // copies are dragged out as files.
+                        if (CopyFileToTempFolder(selectedItems) != "")
+                        {
+                            string[] files = selectedItems.OfType<PhotosInfoViewModel>()
+                                .Select(p => System.IO.Path.Combine(ipod.Session.TempFilesPath, p.PhotoItem.Filename))
+                                .Where(System.IO.File.Exists).ToArray();
+                            DragDrop.DoDragDrop(ImageItems, new DataObject(DataFormats.FileDrop, files), DragDropEffects.Copy);
+                        }
+                        _isStartDray = false;
                     }
                 }
             }

@@ -55,6 +55,7 @@ namespace SyncPhotoUI.View
             if (mainWindow != null)
             {
                 MainWindowManager.CreateInstence().PanelHeigth = DeviceOptionsBorder.ActualHeight;
+                mainWindow.NotConnectionVM.SetNotConnectionView(IndicatorRectangle);
                 JudgeOlderRegister();
                 if (IsInputError)
                 {

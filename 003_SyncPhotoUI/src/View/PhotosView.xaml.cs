@@ -152,7 +152,18 @@ namespace SyncPhotoUI.View
                         Math.Abs(currentPosition.Y - _lastMouseDown.Y) > 40))
                     {
                         _isStartDray = true;
-
+                        // The selected photos are copied to a fresh temp folder and those copies
+                        // are dragged out as files.
+                        string dragPath = GetDragTempFilePath();
+                        if (!string.IsNullOrEmpty(dragPath))
+                        {
+                            DeleteFolderContent(dragPath);
+                            string[] files = Directory.GetFiles(CopyFileToTempFolder(selectItems));
+                            if (files.Length > 0)
+                            {
+                                DragDrop.DoDragDrop(ImageListView, new DataObject(DataFormats.FileDrop, files), DragDropEffects.Copy);
+                            }
+                        }
                         _isStartDray = false;
                     }
 

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Threading;
 using SyncPhotoUI.Utilities;
 using SyncPhotoUI.View;
+using ToolsHelper.RegisterInfo;
 using ToolsHelper.SysLog;
 
 namespace SyncPhotoUI.ViewModel.Dialog
@@ -102,6 +103,15 @@ namespace SyncPhotoUI.ViewModel.Dialog
                 ProgressValue = 100;
             }
             LogMessager.WriteInfo(string.Format("{0} finished for device {1}", _operatingType, _serialNumber));
+            SoftwareInfo info = SoftwareInfo.getInstence();
+            if (info.IsNeedRegister && !info.IsRegister && _operatingType != OperatingType.NewAlbum
+                && parms != null && parms.Length >= 2 && parms[parms.Length - 2] is int)
+            {
+                // The device's trial count grows by the photos that went through, as the delete count does.
+                RegKeyEnum counter = _operatingType == OperatingType.Import ? RegKeyEnum.Count_Import_Enum
+                    : _operatingType == OperatingType.Export ? RegKeyEnum.Count_Export_Enum : RegKeyEnum.Count_Delete_Enum;
+                DeviceRegInfo.getInstence().WriteIniNumByKey(_serialNumber, counter, (int)parms[parms.Length - 2]);
+            }
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 DispatcherTimer timer = new DispatcherTimer();
