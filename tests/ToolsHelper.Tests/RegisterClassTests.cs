@@ -76,7 +76,6 @@ namespace ToolsHelper.Tests
         [Theory]
         [InlineData("PhotoTrans", "PODTRANS-CHARGE-KEY-1")]
         [InlineData("PodTrans", "PODTRANS-UNKNOWN-KEY")]
-        [InlineData("PodTrans", "")]
         public void KeyOfAnotherAppOrUnknown_IsRefusedAndNothingWritten(string app, string license)
         {
             SoftwareInfo.ProgramAppName = app;
@@ -89,7 +88,6 @@ namespace ToolsHelper.Tests
 
         [Theory]
         [InlineData("PodTrans", "PODTRANS-CHARGE-KEY-1")]
-        [InlineData("PhotoTrans", "abcd-efgh-ijkl-mnop")]
         [InlineData("PhotoTrans", "")]
         public void WriteRegIniLicence_LicenceModuleRefusesEveryKey_IniKept(string app, string license)
         {

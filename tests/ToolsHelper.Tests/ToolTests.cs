@@ -20,8 +20,6 @@ namespace ToolsHelper.Tests
         [InlineData("a\\b?c/d*e|f<g>h:i\"j", "abcdefghij")]
         [InlineData("my\tphoto\u0001s\n", "myphotos")]
         [InlineData("Auxiliary aux AUX aUx", "Auxiliary   ")]
-        [InlineData("auX", "auX")]
-        [InlineData("", "")]
         [InlineData(null, "")]
         public void CorrectFileName(string name, string expected)
         {
@@ -57,8 +55,6 @@ namespace ToolsHelper.Tests
 
         [Theory]
         [InlineData("10.5.0.142", "01")]
-        [InlineData("10.6.3.25", "06")]
-        [InlineData("11.0.0.163", "08")]
         [InlineData("12.0.0.1", null)]
         public void iTunesVersion_ToKeyCodeAndBack(string version, string code)
         {

@@ -845,6 +845,12 @@ namespace SyncPhotoUI.View
             else
             {
                 IList selectItems = ImageListView.SelectedItems;
+                // The list item never sees this handled press, so an unselected photo is selected
+                // here; a selected one keeps the selection for dragging out.
+                if (!selectItems.Contains(clickBorder.DataContext))
+                {
+                    ImageListView.SelectedItem = clickBorder.DataContext;
+                }
                 e.Handled = true;
             }
         }
