@@ -357,19 +357,7 @@ namespace SyncPhotoUI.ViewModel
                     try
                     {
                         item.PhotoItem.ReadPhotoImage(_ipod);
-                        byte[] bytes = item.PhotoItem.PhotoImageByte;
-                        if (bytes != null && bytes.Length > 0)
-                        {
-                            Application.Current.Dispatcher.Invoke(new Action(delegate
-                            {
-                                BitmapImage image = new BitmapImage();
-                                image.BeginInit();
-                                image.CacheOption = BitmapCacheOption.OnLoad;
-                                image.StreamSource = new MemoryStream(bytes);
-                                image.EndInit();
-                                item.ThumbPhoto = image;
-                            }));
-                        }
+                        PhotosViewModel.VoluationThumPhoto(item, item.PhotoItem);
                     }
                     catch (Exception ex)
                     {

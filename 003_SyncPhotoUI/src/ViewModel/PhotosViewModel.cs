@@ -958,7 +958,7 @@ namespace SyncPhotoUI.ViewModel
         /// </summary>
         /// <param name="item"></param>
         /// <param name="photoItem"></param>
-        private void VoluationThumPhoto(PhotosInfoViewModel item, Photo photoItem)
+        internal static void VoluationThumPhoto(PhotosInfoViewModel item, Photo photoItem)
         {
             if (photoItem.PhotoImageByte != null && photoItem.PhotoImageByte.Length > 0)
             {
