@@ -224,11 +224,14 @@ namespace ImobiePodLib.Parsers.Photo
                     entry["Title"] = newName;
                 }
             });
+            // The last sync's record follows, so ReadPlistNullAlbum does not bring the old title back.
+            _store.WriteLastSynced();
         }
 
         public void DeleteNullAlbum(List<string> tempKeys)
         {
             _store.ChangeNullAlbums(entries => entries.RemoveAll(e => tempKeys.Contains(e["RealName"].ToString())));
+            _store.WriteLastSynced();
         }
     }
 

@@ -665,7 +665,7 @@ namespace SyncPhotoUI.ViewModel
         /// <summary>
         /// Reload album content
         /// </summary>
-        void RefreshCommandMethod()
+        void RefreshCommandMethod(MessageViewModel.RefreshEventHandler refreshHandler = null)
         {
             // ShowDialog blocks until the RefreshEvent handler's worker calls CloseMessage; the
             // reload itself runs in messageviewmodel_RefreshEvent.
@@ -676,7 +676,7 @@ namespace SyncPhotoUI.ViewModel
                 string LoadingData = LanguageResManager.GetResourceValue("MSG_Loading");
                 MessageViewModel messagevm = new MessageViewModel(LoadingData);
                 messagevm.IsRefreshDate = true;
-                messagevm.RefreshEvent += new MessageViewModel.RefreshEventHandler(messageviewmodel_RefreshEvent);
+                messagevm.RefreshEvent += refreshHandler ?? new MessageViewModel.RefreshEventHandler(messageviewmodel_RefreshEvent);
                 messageview.DataContext = messagevm;
                 messageview.ShowDialog();
             }
@@ -707,6 +707,17 @@ namespace SyncPhotoUI.ViewModel
                     }
                 }));
             thread.Start();
+        }
+
+        /// <summary>
+        /// Gives the albums of a folder drop their folder names (AlbumDiction); the reload then
+        /// runs in messageviewmodel_SyncUpdateCompleteEvent.
+        /// </summary>
+        private void messageviewmodel_SetPhotoNameEvent(object sender)
+        {
+            MessageViewModel progressViewModel = sender as MessageViewModel;
+            progressViewModel.SyncUpdateCompleteEvent += new MessageViewModel.SyncUpdateCompleteEventHandler(messageviewmodel_SyncUpdateCompleteEvent);
+            progressViewModel.RefreshSyncContent(new PhotoSync(_ipod, AlbumDiction, SyncCtrType.SetPhotoName));
         }
 
         /// <summary>
@@ -1180,22 +1191,21 @@ namespace SyncPhotoUI.ViewModel
         public void GetDeviceSupportAlbum(string[] pathList)
         {
             // Imports several folders at once, one album per folder that holds pictures, each
-            // keyed by a numeric timestamp. Folders without pictures are skipped.
+            // keyed by a numeric timestamp and then given the folder's name. Folders without
+            // pictures are skipped.
             if (pathList != null && pathList.Count() > 0)
             {
                 Dictionary<string, List<string>> pathAblum = new Dictionary<string, List<string>>();
+                AlbumDiction.Clear();
                 foreach (string folder in pathList)
                 {
                     List<string> Photopath = CommonTools.GetPictureFile(folder);
                     if (Photopath != null && Photopath.Count > 0)
                     {
                         string FolderName = System.IO.Path.GetFileName(folder);
-                        // AlbumDiction is cleared for every folder, so after the loop it holds
-                        // only the last folder's name and stamp.
-                        AlbumDiction.Clear();
                         // CheckAlbumExist compares only against existing tiles, not against names
-                        // picked earlier in this loop. Two folders with the same name therefore
-                        // both get the same album name.
+                        // picked earlier in this loop. Of two folders with the same name, only the
+                        // last gets that name; the other keeps its stamp.
                         FolderName = CheckAlbumExist(FolderName);
                         string TempFolderName = "";
                         // The stamp is year, month, day, hour, seconds, minutes, in that order. At
@@ -1209,7 +1219,7 @@ namespace SyncPhotoUI.ViewModel
                             FolderTime = FolderTime + 1;
                         }
                         TempFolderName = FolderTime.ToString();
-                        AlbumDiction.Add(FolderName, TempFolderName);
+                        AlbumDiction[FolderName] = TempFolderName;
                         pathAblum.Add(TempFolderName, Photopath);
                     }
                 }
@@ -1235,14 +1245,14 @@ namespace SyncPhotoUI.ViewModel
                             if (_ipod.PrDB != null)
                             {
                                 ProgressView ProgressView = new ProgressView();
-                                PhotoProgress progress = new PhotoImport(_ipod, pathAblum);
+                                PhotoProgress progress = new PhotoImport(_ipod, pathAblum.ToDictionary(p => AlbumDiction.FirstOrDefault(a => a.Value == p.Key).Key ?? p.Key, p => p.Value));
                                 ProgressViewModel ProgressViewModel = new ProgressViewModel(progress, OperatingType.Import, _ipod.DeviceInfo.SerialNumber, ProgressView);
                                 ProgressView.DataContext = ProgressViewModel;
                                 ProgressView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                                 ProgressView.ShowDialog();
                             }
                         }
-                        RefreshCommandMethod();
+                        RefreshCommandMethod(_ipod.DeviceInfo.IsAirSync ? new MessageViewModel.RefreshEventHandler(messageviewmodel_SetPhotoNameEvent) : null);
                     }
                 }
             }

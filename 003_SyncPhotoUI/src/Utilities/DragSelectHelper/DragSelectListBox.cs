@@ -12,7 +12,8 @@ namespace SyncPhotoUI.Utilities.DragSelectHelper
 {
     /// <summary>
     /// ListBox with rubber-band selection. A left press on empty space (or anywhere while
-    /// IsCtrlDragSelect is set) starts a selection box; every item the box touches is selected.
+    /// IsCtrlDragSelect is set or Ctrl is held) starts a selection box; every item the box touches
+    /// is selected.
     /// DragProcessEvent reports when a drag-select starts and ends.
     /// </summary>
     public class DragSelectListBox : ListBox
@@ -31,6 +32,8 @@ namespace SyncPhotoUI.Utilities.DragSelectHelper
             set { _isCtrlDragSelect = value; }
         }
 
+        /// <summary>IsCtrlDragSelect or Ctrl, as at the press that started the selection box.</summary>
+        private bool _addToSelection = false;
         private DragProcess _process = DragProcess.None;
         private Point _startPoint;
         private Rectangle _selectRect = null;
@@ -45,12 +48,13 @@ namespace SyncPhotoUI.Utilities.DragSelectHelper
                 return;
             }
             bool onItem = ItemsControl.ContainerFromElement(this, source) is ListBoxItem;
-            if (onItem && !_isCtrlDragSelect)
+            _addToSelection = _isCtrlDragSelect || (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+            if (onItem && !_addToSelection)
             {
                 return;
             }
             _startPoint = e.GetPosition(this);
-            if (!_isCtrlDragSelect)
+            if (!_addToSelection)
             {
                 UnselectAll();
             }
@@ -101,7 +105,7 @@ namespace SyncPhotoUI.Utilities.DragSelectHelper
                 {
                     SelectedItems.Add(Items[i]);
                 }
-                else if (!hit && container.IsSelected && !_isCtrlDragSelect)
+                else if (!hit && container.IsSelected && !_addToSelection)
                 {
                     SelectedItems.Remove(Items[i]);
                 }
