@@ -9,7 +9,7 @@ namespace ImobiePodLib.Parsers
 {
     public static class Helpers
     {
-        private static readonly DateTime Epoch2001 = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        internal static readonly DateTime Epoch2001 = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         /// <summary>
         /// Seconds since 2001-01-01 UTC (Apple's epoch) as local time.

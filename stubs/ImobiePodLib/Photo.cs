@@ -106,7 +106,7 @@ namespace ImobiePodLib.Parsers.Photo
             }
             try
             {
-                PhotoImageByte = PhotoStore.ThumbnailBytes(ipod.Store.ToLocal(Directory + "/" + Filename), ExifOrientation);
+                PhotoImageByte = PhotoStore.ThumbnailBytes(ipod.Store.PathOf(this), ExifOrientation);
             }
             catch (Exception ex)
             {
@@ -256,9 +256,9 @@ namespace ImobiePodLib.Parsers.Photo
                 return;
             }
             HashSet<string> known = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (PhotoAlbum album in _ipod.GetPhotoAlbumList().Where(a => a.Type == PhotoAlbumType.UserAlbum))
+            foreach (KeyValuePair<string, int> album in _ipod.Store.UserAlbumCounts())
             {
-                known.Add(album.Title);
+                known.Add(album.Key);
             }
             foreach (Dictionary<string, object> entry in _ipod.Store.ReadNullAlbums(false))
             {

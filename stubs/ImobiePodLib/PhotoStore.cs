@@ -41,7 +41,6 @@ namespace ImobiePodLib
 
         private static readonly string[] ImageExtensions = { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".tif", ".tiff", ".heic" };
         private static readonly string[] VideoExtensions = { ".mov", ".mp4", ".m4v" };
-        private static readonly DateTime Epoch2001 = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         private readonly object _lock = new object();
         private readonly string _root;
@@ -309,9 +308,8 @@ namespace ImobiePodLib
             }
             foreach (string file in Directory.GetFiles(dir, "*", option).OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
             {
-                string ext = Path.GetExtension(file).ToLowerInvariant();
-                bool isImage = ImageExtensions.Contains(ext);
-                if (isImage || VideoExtensions.Contains(ext))
+                bool isImage;
+                if (IsMedia(file, out isImage))
                 {
                     string relFile = RelOf(file);
                     seen.Add(relFile);
@@ -319,6 +317,36 @@ namespace ImobiePodLib
                 }
             }
             return result;
+        }
+
+        private static bool IsMedia(string file, out bool isImage)
+        {
+            string ext = Path.GetExtension(file).ToLowerInvariant();
+            isImage = ImageExtensions.Contains(ext);
+            return isImage || VideoExtensions.Contains(ext);
+        }
+
+        /// <summary>
+        /// Title and picture count of each user album, in Load's order, without reading the pictures.
+        /// </summary>
+        internal List<KeyValuePair<string, int>> UserAlbumCounts()
+        {
+            string albumsRoot = ToLocal(AlbumsDir);
+            if (!Directory.Exists(albumsRoot))
+            {
+                return new List<KeyValuePair<string, int>>();
+            }
+            bool isImage;
+            return Directory.GetDirectories(albumsRoot).OrderBy(d => d, StringComparer.OrdinalIgnoreCase)
+                .Select(d => new KeyValuePair<string, int>(Path.GetFileName(d), Directory.GetFiles(d).Count(f => IsMedia(f, out isImage)))).ToList();
+        }
+
+        /// <summary>
+        /// The local file of a device picture.
+        /// </summary>
+        internal string PathOf(Photo photo)
+        {
+            return ToLocal(photo.Directory + "/" + photo.Filename);
         }
 
         private static Photo MakePhoto(int key, string relFile, string file, Photo.PhotoType type)
@@ -388,7 +416,7 @@ namespace ImobiePodLib
 
         internal static double ToStamp2001(DateTime time)
         {
-            return Math.Floor((time.ToUniversalTime() - Epoch2001).TotalSeconds);
+            return Math.Floor((time.ToUniversalTime() - ImobiePodLib.Parsers.Helpers.Epoch2001).TotalSeconds);
         }
 
         /// <summary>
@@ -451,7 +479,7 @@ namespace ImobiePodLib
         internal int CopyOut(IList<Photo> photos, string folder, Action<int, int, string> progress)
         {
             Directory.CreateDirectory(folder);
-            return CopyEach(photos.Select(p => ToLocal(p.Directory + "/" + p.Filename)).ToList(), folder, progress);
+            return CopyEach(photos.Select(PathOf).ToList(), folder, progress);
         }
 
         private static int CopyEach(IList<string> files, string folder, Action<int, int, string> progress)
@@ -610,9 +638,9 @@ namespace ImobiePodLib
         internal void WriteLastSynced()
         {
             List<object> albums = new List<object>();
-            foreach (PhotoAlbum album in Load().Where(a => a.Type == PhotoAlbumType.UserAlbum))
+            foreach (KeyValuePair<string, int> album in UserAlbumCounts())
             {
-                albums.Add(new Dictionary<string, object> { { "Title", album.Title }, { "Count", album.AllPhotoList.Count } });
+                albums.Add(new Dictionary<string, object> { { "Title", album.Key }, { "Count", album.Value } });
             }
             foreach (Dictionary<string, object> entry in ReadNullAlbums(true))
             {

@@ -352,7 +352,7 @@ namespace ImobiePodLib.Transfer.MediaTrans.PhotoTrans
         /// </summary>
         public PhotoSync(IPod ipod, List<Photo> photos, PhotoAlbum target) : base(ipod, photos.Count)
         {
-            _job = () => Pod.Store.CopyIn(photos.Select(p => Pod.Store.ToLocal(p.Directory + "/" + p.Filename)).ToList(), Pod.Store.TargetOf(target), Step("PodLib_Copying"));
+            _job = () => Pod.Store.CopyIn(photos.Select(Pod.Store.PathOf).ToList(), Pod.Store.TargetOf(target), Step("PodLib_Copying"));
         }
 
         internal override int Run()
@@ -430,7 +430,7 @@ namespace ImobiePodLib.Transfer.MediaTrans.PhotoTrans
 
         internal override int Run()
         {
-            return (Pod.Store.CopyIn(_photos.Select(p => Pod.Store.ToLocal(p.Directory + "/" + p.Filename)).ToList(), Pod.Store.TargetOf(_album), Step("PodLib_Copying")));
+            return Pod.Store.CopyIn(_photos.Select(Pod.Store.PathOf).ToList(), Pod.Store.TargetOf(_album), Step("PodLib_Copying"));
         }
     }
 }

@@ -200,6 +200,10 @@ static uint32_t copy_out(char *out, uint32_t size, const char *text)
 /* Appends a name to a list of NUL-ended names that ends with one more NUL. */
 static uint32_t add_name(char *out, uint32_t size, uint32_t used, const char *name)
 {
+    if (used + 2 > size)
+    {
+        return used; /* the list is already cut to fit */
+    }
     size_t n = strlen(name);
     if (used + n + 2 > size)
     {
@@ -210,6 +214,20 @@ static uint32_t add_name(char *out, uint32_t size, uint32_t used, const char *na
     out[used] = '\0';
     out[used + 1] = '\0';
     return used + 1;
+}
+
+/* The line of key between a section's header (start) and its end, or -1; value, if given, gets its value. */
+static int find_key(const Lines *lines, int start, int end, const char *key, char *buf, size_t size, char **value)
+{
+    for (int i = start + 1; start >= 0 && i < end; i++)
+    {
+        char *name = key_of(lines->items[i], buf, size, value);
+        if (name && strcasecmp(name, key) == 0)
+        {
+            return i;
+        }
+    }
+    return -1;
 }
 
 uint32_t GetPrivateProfileString(const char *section, const char *key, const char *def,
@@ -258,20 +276,15 @@ uint32_t GetPrivateProfileString(const char *section, const char *key, const cha
         {
             const char *found = NULL;
             char *value = NULL;
-            for (int i = start + 1; start >= 0 && i < end; i++)
+            if (find_key(&lines, start, end, key, buf, sizeof buf, &value) >= 0)
             {
-                char *name = key_of(lines.items[i], buf, sizeof buf, &value);
-                if (name && strcasecmp(name, key) == 0)
+                size_t n = strlen(value);
+                if (n >= 2 && (value[0] == '"' || value[0] == '\'') && value[n - 1] == value[0])
                 {
-                    size_t n = strlen(value);
-                    if (n >= 2 && (value[0] == '"' || value[0] == '\'') && value[n - 1] == value[0])
-                    {
-                        value[n - 1] = '\0';
-                        value++;
-                    }
-                    found = value;
-                    break;
+                    value[n - 1] = '\0';
+                    value++;
                 }
+                found = value;
             }
             if (!found)
             {
@@ -335,16 +348,7 @@ int WritePrivateProfileString(const char *section, const char *key, const char *
         else
         {
             int end = section_end(&lines, start);
-            int at = -1;
-            for (int i = start + 1; i < end; i++)
-            {
-                char *name = key_of(lines.items[i], buf, sizeof buf, NULL);
-                if (name && strcasecmp(name, key) == 0)
-                {
-                    at = i;
-                    break;
-                }
-            }
+            int at = find_key(&lines, start, end, key, buf, sizeof buf, NULL);
             if (at >= 0 && !value)
             {
                 lines_remove(&lines, at);
