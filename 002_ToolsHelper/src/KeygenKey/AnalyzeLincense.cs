@@ -69,8 +69,8 @@ namespace ToolsHelper.KeygenKey
             return _licenseInfo;
         }
 
-        /// <summary>The number of devices a quota code allows (as RegisterManage.QuotaConvert).</summary>
-        private static int QuotaToDeviceNum(int quota)
+        /// <summary>The number of devices a quota code allows; 0 for an unknown code.</summary>
+        public static int QuotaToDeviceNum(int quota)
         {
             int[] deviceNum = { 1, 2, 3, 4, 5, 10, 20, 50, 100, int.MaxValue };
             return quota >= 0 && quota < deviceNum.Length ? deviceNum[quota] : 0;

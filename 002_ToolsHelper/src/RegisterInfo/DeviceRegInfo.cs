@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using ToolsHelper.Tool;
 using ToolsHelper.WindowAPI;
 
 namespace ToolsHelper.RegisterInfo
@@ -29,9 +28,7 @@ namespace ToolsHelper.RegisterInfo
 
         private static string GetDeviceIniPath()
         {
-            string folder = Path.Combine(CommonTools.GetAPPDATAPath(), "calriVioConfig");
-            Directory.CreateDirectory(folder);
-            return Path.Combine(folder, "DeviceReg.ini");
+            return Path.Combine(SoftwareInfo.GetConfigFolder(), "DeviceReg.ini");
         }
 
         /// <summary>

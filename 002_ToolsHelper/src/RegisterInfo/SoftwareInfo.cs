@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using Microsoft.Win32;
 using ToolsHelper.KeygenKey;
 using ToolsHelper.Tool;
 
@@ -130,23 +129,7 @@ namespace ToolsHelper.RegisterInfo
         /// <summary>The installed iTunes version, "" when none is found.</summary>
         public string SystemiTunesVersion
         {
-            get
-            {
-                try
-                {
-                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Apple Computer, Inc.\\iTunes"))
-                    {
-                        if (key != null)
-                        {
-                            return Convert.ToString(key.GetValue("Version")) ?? "";
-                        }
-                    }
-                }
-                catch
-                {
-                }
-                return "";
-            }
+            get { return CommonTools.ReadLocalMachine("SOFTWARE\\Apple Computer, Inc.\\iTunes", "Version"); }
         }
 
         /// <summary>
@@ -170,7 +153,7 @@ namespace ToolsHelper.RegisterInfo
             return Path.Combine(GetConfigFolder(), "RegInfo.ini");
         }
 
-        private static string GetConfigFolder()
+        internal static string GetConfigFolder()
         {
             string folder = Path.Combine(CommonTools.GetAPPDATAPath(), "calriVioConfig");
             Directory.CreateDirectory(folder);

@@ -65,7 +65,7 @@ namespace ToolsHelper.Tool
             return File.Exists(path) ? path : "";
         }
 
-        private static string ReadLocalMachine(string keyPath, string name)
+        internal static string ReadLocalMachine(string keyPath, string name)
         {
             try
             {

@@ -279,22 +279,7 @@ namespace SyncPhotoUI.Utilities
         /// <returns></returns>
         public static int QuotaConvert(int quotaValue)
         {
-            int result = 0;
-            switch(quotaValue)
-            {
-                case 0:result=1;break;
-                case 1:result=2;break;
-                case 2:result=3;break;
-                case 3:result=4;break;
-                case 4:result=5;break;
-                case 5:result=10;break;
-                case 6:result=20;break;
-                case 7:result=50;break;
-                case 8:result=100;break;
-                case 9:result=Int32.MaxValue;break;
-                default:result = 0;break;
-            }
-            return result;
+            return ToolsHelper.KeygenKey.AnalyzeLincense.QuotaToDeviceNum(quotaValue);
         }
 
         /// <summary>
