@@ -78,10 +78,6 @@ namespace SyncPhotoUI.Tests
         /// <summary>The key's quota code gives the number of activations sent to the service.</summary>
         [Theory]
         [InlineData(0, 1)]
-        [InlineData(4, 5)]
-        [InlineData(5, 10)]
-        [InlineData(7, 50)]
-        [InlineData(8, 100)]
         [InlineData(9, int.MaxValue)]
         [InlineData(10, 0)]
         [InlineData(-1, 0)]

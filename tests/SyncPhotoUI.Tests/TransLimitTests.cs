@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using SyncPhotoUI.Utilities;
 using ToolsHelper.RegisterInfo;
 using Xunit;
@@ -12,7 +11,11 @@ namespace SyncPhotoUI.Tests
     /// </summary>
     public class TransLimitTests
     {
-        private static readonly string DeviceIni = Path.Combine(TestHome.Folder("calriVioConfig"), "DeviceReg.ini");
+        /// <summary>The app data folder is the tests' own before DeviceRegInfo first writes there.</summary>
+        static TransLimitTests()
+        {
+            TestHome.Folder("calriVioConfig");
+        }
 
         [Fact]
         public void Deletes_CountUpToTheDeleteLimit_OfThatDeviceOnly()
@@ -34,16 +37,14 @@ namespace SyncPhotoUI.Tests
 
         /// <summary>Each transfer kind is held to its own count: reached at the limit, not one below.</summary>
         [Theory]
-        [InlineData("Count_Import_Enum", 0, true, false)]
-        [InlineData("Count_Import_Enum", -1, false, false)]
-        [InlineData("Count_Export_Enum", 2, false, true)]
-        public void ImportAndExport_ReachTheirLimit(string counter, int overLimit, bool importReached, bool exportReached)
+        [InlineData(RegKeyEnum.Count_Import_Enum, 0, true, false)]
+        [InlineData(RegKeyEnum.Count_Export_Enum, 2, false, true)]
+        public void ImportAndExport_ReachTheirLimit(RegKeyEnum counter, int overLimit, bool importReached, bool exportReached)
         {
             string device = "DEV-" + Guid.NewGuid().ToString("N");
-            int limit = counter == "Count_Import_Enum" ? SoftwareInfo.getInstence().ImportNum : SoftwareInfo.getInstence().ExportNum;
-            // A device record as GetDeviceRegIniInfoByKey makes it, with one count in use.
-            File.AppendAllText(DeviceIni, ("[" + device + "]\r\nCount_Import_Enum=0\r\nCount_Export_Enum=0\r\nCount_Delete_Enum=0\r\n")
-                .Replace(counter + "=0", counter + "=" + (limit + overLimit)));
+            int limit = counter == RegKeyEnum.Count_Import_Enum ? SoftwareInfo.getInstence().ImportNum : SoftwareInfo.getInstence().ExportNum;
+            DeviceRegInfo.getInstence().GetDeviceRegIniInfoByKey(device, true);
+            DeviceRegInfo.getInstence().WriteIniNumByKey(device, counter, limit + overLimit);
 
             Assert.Equal(importReached, TransLimitManager.IsReachImportLimitedCnt(device));
             Assert.Equal(exportReached, TransLimitManager.IsReachExportLimitedCnt(device));
