@@ -101,7 +101,7 @@ namespace IPhoneConnector
                                 messageSize -= receivedBytes;
                                 buffer = new byte[messageSize];
                                 receivedBytes = AppleMobileDeviceAPI.AMDServiceConnectionReceive(socket_fd, buffer, messageSize);
-                                if (receivedBytes == 0)
+                                if (receivedBytes <= 0)
                                 {
                                     break;
                                 }
@@ -110,7 +110,7 @@ namespace IPhoneConnector
                             {
                                 ToolsHelper.SysLog.LogMessager.WriteInfo("------------BaseService ReadXMLReply Break------------");
                             }
-                            reply = messageBytes.ToArray();
+                            reply = completed ? messageBytes.ToArray() : null;
                         }
                     }
                 }

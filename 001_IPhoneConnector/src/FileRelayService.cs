@@ -168,6 +168,7 @@ namespace IPhoneConnector
                                 return false;
                             }
                         }
+                        return true;
                     }
                     else
                     {
@@ -176,7 +177,7 @@ namespace IPhoneConnector
                 }
             }
 
-            return true;
+            return false;
         }
 
         protected bool SendXMLReques(string message)

@@ -127,6 +127,7 @@ namespace IPhoneConnector
 
                 if (socket_fd != 0)
                     AppleMobileDeviceAPI.CFRelease(socket_fd);
+                socket_fd = 0;
 
                 AppleMobileDeviceAPI.AMDeviceStopSession(deviceHanlde);
                 AppleMobileDeviceAPI.AMDeviceDisconnect(deviceHanlde);
@@ -146,6 +147,7 @@ namespace IPhoneConnector
                 MobileSyncStatus = false;
                 if (socket_fd != 0)
                     AppleMobileDeviceAPI.CFRelease(socket_fd);
+                socket_fd = 0;
 
                 AppleMobileDeviceAPI.AMDeviceStopSession(deviceHanlde);
                 AppleMobileDeviceAPI.AMDeviceDisconnect(deviceHanlde);
@@ -280,6 +282,10 @@ namespace IPhoneConnector
                         }
                     }
                 }
+                else
+                {
+                    break;
+                }
             }
 
             sendMessage = new List<object>();
@@ -352,6 +358,10 @@ namespace IPhoneConnector
                         }
                     }
                 }
+                else
+                {
+                    break;
+                }
             }
 
             sendMessage = new List<object>();
@@ -419,6 +429,10 @@ namespace IPhoneConnector
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
 
@@ -621,7 +635,7 @@ namespace IPhoneConnector
                                 break;
                             }
                         }
-                    } while (allFlag != 0);
+                    } while (allFlag > 0);
 
                     if (!finished)
                     {
@@ -633,7 +647,7 @@ namespace IPhoneConnector
                         "------------ReadXMLReply End------------"
                     );
 
-                    bytes = bytelist.ToArray();
+                    bytes = finished ? bytelist.ToArray() : null;
                 }
             }
             return bytes;

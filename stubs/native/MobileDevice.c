@@ -12,6 +12,9 @@
  *   locked                        present: pairing is refused (the device waits for its passcode)
  *   chunk                         optional: a number, the most bytes one receive hands back (>= 4),
  *                                 so that replies arrive in pieces
+ *   drop                          optional: a number N, the device is unplugged on the caller's Nth message
+ *                                 to a service: it hands back the first half of its reply, then every send
+ *                                 and receive fails (0: unplugged before the first message)
  *   apps.plist                    installation_proxy: XML plist whose root is an array of app dicts
  *                                 (CFBundleIdentifier, ApplicationType "User"/"System", DisplayName, ...)
  *   relay/<Source>                file_relay: the bytes sent for the source named <Source>
@@ -90,6 +93,9 @@ typedef struct
     int service;
     int open;
     size_t chunk;
+    long drop;
+    long messages;
+    long cut;
     buf_t in;
     buf_t out;
     size_t outPos;
@@ -405,6 +411,28 @@ static int device_locked(device_t *d)
 }
 
 /* ---------- replies ---------- */
+
+/* The number in a device file, -1 when there is none. */
+static long device_number(device_t *d, const char *name)
+{
+    char path[4600];
+    FILE *f;
+    long n = -1;
+    device_file(d, name, path, sizeof path);
+    if ((f = fopen(path, "r")) != NULL)
+    {
+        if (fscanf(f, "%ld", &n) != 1)
+            n = -1;
+        fclose(f);
+    }
+    return n;
+}
+
+/* A connection whose device was unplugged (see "drop") once all it handed back before that is read. */
+static int unplugged(object_t *c)
+{
+    return c->cut >= 0 && c->outPos >= (size_t)c->cut;
+}
 
 static void queue_plist(object_t *c, const buf_t *body)
 {
@@ -785,20 +813,13 @@ static int start_service(void *device, void *name, intptr_t *out)
     if (r == 0)
     {
         object_t *c = &g_objects[h - 1];
-        char path[4600];
-        FILE *f;
-        long chunk = 0;
+        long chunk = device_number(d, "chunk");
         c->device = (int)(d - g_devices) + 1;
         c->service = service;
         c->open = 1;
-        device_file(d, "chunk", path, sizeof path);
-        if ((f = fopen(path, "r")) != NULL)
-        {
-            if (fscanf(f, "%ld", &chunk) != 1)
-                chunk = 0;
-            fclose(f);
-        }
         c->chunk = chunk >= 4 ? (size_t)chunk : 0;
+        c->drop = device_number(d, "drop");
+        c->cut = c->drop == 0 ? 0 : -1;
         if (service == SVC_MOBILESYNC)
         {
             buf_t b = { 0 };
@@ -874,13 +895,13 @@ intptr_t AMDServiceConnectionSend(void *connection, const void *buffer, size_t l
     intptr_t r = -1;
     pthread_mutex_lock(&g_lock);
     c = object_get(connection, OBJ_CONNECTION);
-    if (c && c->open)
+    if (c && c->open && !unplugged(c))
     {
         buf_add(&c->in, buffer, length);
         while (c->in.len >= 4)
         {
             const unsigned char *p = (const unsigned char *)c->in.data;
-            size_t n = ((size_t)p[0] << 24) | ((size_t)p[1] << 16) | ((size_t)p[2] << 8) | p[3];
+            size_t n = ((size_t)p[0] << 24) | ((size_t)p[1] << 16) | ((size_t)p[2] << 8) | p[3], before;
             char *xml;
             if (c->in.len < 4 + n)
                 break;
@@ -889,7 +910,10 @@ intptr_t AMDServiceConnectionSend(void *connection, const void *buffer, size_t l
             xml[n] = 0;
             memmove(c->in.data, c->in.data + 4 + n, c->in.len - 4 - n);
             c->in.len -= 4 + n;
+            before = c->out.len;
             connection_message(c, xml);
+            if (++c->messages == c->drop)
+                c->cut = (long)(before + (c->out.len - before) / 2);
             free(xml);
         }
         r = (intptr_t)length;
@@ -904,9 +928,9 @@ intptr_t AMDServiceConnectionReceive(void *connection, void *buffer, size_t leng
     intptr_t r = -1;
     pthread_mutex_lock(&g_lock);
     c = object_get(connection, OBJ_CONNECTION);
-    if (c && c->open)
+    if (c && c->open && !unplugged(c))
     {
-        size_t n = c->out.len - c->outPos;
+        size_t n = (c->cut >= 0 ? (size_t)c->cut : c->out.len) - c->outPos;
         if (n > length)
             n = length;
         if (c->chunk && n > c->chunk)
@@ -914,7 +938,7 @@ intptr_t AMDServiceConnectionReceive(void *connection, void *buffer, size_t leng
         if (n)
             memcpy(buffer, c->out.data + c->outPos, n);
         c->outPos += n;
-        if (c->outPos == c->out.len)
+        if (c->outPos == c->out.len && c->cut < 0)
             c->out.len = c->outPos = 0;
         r = (intptr_t)n;
     }

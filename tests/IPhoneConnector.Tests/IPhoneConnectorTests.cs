@@ -14,7 +14,8 @@ namespace IPhoneConnector.Tests
     /// <summary>
     /// Jobs 40-44 against the stand-in device (stubs/native/MobileDevice.c): each test builds its device
     /// folders in a temp dir named by IPHONE_STUB_DEVICES and gets its IPhone from the listener.
-    /// Where a test takes a chunk size, the device hands its replies back in pieces of that many bytes.
+    /// Where a test takes a chunk size, the device hands its replies back in pieces of that many bytes;
+    /// where it takes a drop, the device is unplugged on the caller's message of that number (0: at once).
     /// </summary>
     public class IPhoneConnectorTests : IDisposable
     {
@@ -67,13 +68,17 @@ namespace IPhoneConnector.Tests
             }
         }
 
-        private string DeviceFolder(string serial, int chunk = 0)
+        private string DeviceFolder(string serial, int chunk = 0, int drop = -1)
         {
             string folder = Path.Combine(_root, serial);
             Directory.CreateDirectory(folder);
             if (chunk > 0)
             {
                 File.WriteAllText(Path.Combine(folder, "chunk"), chunk.ToString());
+            }
+            if (drop >= 0)
+            {
+                File.WriteAllText(Path.Combine(folder, "drop"), drop.ToString());
             }
             return folder;
         }
@@ -134,12 +139,13 @@ namespace IPhoneConnector.Tests
         }
 
         [Theory]
-        [InlineData("CrashReporter", 0, true)]
-        [InlineData("CrashReporter", 7, true)]
-        [InlineData("NoSuchSource", 0, false)]
-        public void FetchesRelaySourceIntoFile(string source, int chunk, bool found)
+        [InlineData("CrashReporter", 0, -1, true)]
+        [InlineData("CrashReporter", 7, -1, true)]
+        [InlineData("NoSuchSource", 0, -1, false)]
+        [InlineData("CrashReporter", 0, 0, false)]
+        public void FetchesRelaySourceIntoFile(string source, int chunk, int drop, bool found)
         {
-            string folder = DeviceFolder("SN-RELAY", chunk);
+            string folder = DeviceFolder("SN-RELAY", chunk, drop);
             byte[] data = new byte[300];
             new Random(1).NextBytes(data);
             Directory.CreateDirectory(Path.Combine(folder, "relay"));
@@ -190,6 +196,40 @@ namespace IPhoneConnector.Tests
             Change(iphone, "delete", "2", "___EmptyParameterString___");
             Dictionary<string, object> records = RecordsOnDevice(iphone);
             Assert.Equal(new[] { "1" }, records.Keys);
+        }
+
+        [Theory]
+        [InlineData("insert")]
+        [InlineData("modify")]
+        [InlineData("delete")]
+        public void SessionEndsWhenDeviceIsUnpluggedInTheMiddleOfAReply(string kind)
+        {
+            // messages: version exchange, sync data class, get changes (its reply is cut in half)
+            string folder = DeviceFolder("SN-DROP", 5, 3);
+            WriteRecord(folder, "1", "Anna");
+            MobileSyncService sync = new MobileSyncService();
+            sync.InitSyncService(Plug("SN-DROP"));
+            sync.StartMobileSyncService();
+            Assert.True(sync.MobileSyncStatus);
+
+            System.Threading.Tasks.Task session = System.Threading.Tasks.Task.Run(() =>
+            {
+                if (kind == "insert")
+                {
+                    Assert.Null(sync.StartInsertSessionWithDomain(Contacts, "anchor-1"));
+                }
+                else if (kind == "modify")
+                {
+                    sync.StartModifySessionWithDomain(Contacts, "anchor-2");
+                }
+                else
+                {
+                    sync.StartDeleteSessionWithDomain(Contacts, "anchor-3");
+                }
+            });
+            Assert.True(session.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Null(sync.SendReciveMessage(PListReadWrite.writeXml(new List<object> { "DLMessagePing", "x" }), true));
+            sync.StopMobileSyncService();
         }
 
         private static void Change(IPhone iphone, string kind, string id, object record)
