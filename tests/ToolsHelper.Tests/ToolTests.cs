@@ -19,7 +19,7 @@ namespace ToolsHelper.Tests
         [Theory]
         [InlineData("a\\b?c/d*e|f<g>h:i\"j", "abcdefghij")]
         [InlineData("my\tphoto\u0001s\n", "myphotos")]
-        [InlineData("Auxiliary aux AUX aUx", "Auxiliary   ")]
+        [InlineData("Auxiliary auxiliary aux AUX Aux auX", "Auxiliary auxiliary    ")]
         [InlineData(null, "")]
         public void CorrectFileName(string name, string expected)
         {
@@ -65,7 +65,7 @@ namespace ToolsHelper.Tests
 
         [Theory]
         [InlineData("AnyTrans", "AnyTrans.png", "AnyTrans.png")]
-        [InlineData("AnyTrans_GOTD", "AnyTrans.png", "PodTrans_pro.png")]
+        [InlineData("AnyTrans_GOTD", "AnyTrans.png", "AnyTrans.png")]
         [InlineData("PhoneBrowse", "PhoneBrowse.png", "PhoneBrowse.png")]
         [InlineData("PhoneTrans", "PhoneTrans.png", "PhoneTrans.png")]
         [InlineData("PodTrans", "PodTrans.png", "PodTrans.png")]

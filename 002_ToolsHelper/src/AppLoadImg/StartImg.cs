@@ -87,7 +87,7 @@ namespace ToolsHelper.AppLoadImg
         private static string GetImagePath(AppNameEnum AppType, string SourceIconPath)
         {
             string _StartImgPath = "";
-            if (AppNameEnum.AnyTrans == AppType)
+            if (AppNameEnum.AnyTrans == AppType || AppNameEnum.AnyTrans_GOTD == AppType)
             {
                 _StartImgPath = string.Format(SourceIconPath, "AnyTrans.png");
             }

@@ -26,12 +26,7 @@ namespace ToolsHelper.Tool
                 }
             }
             string target= newStr.ToString();
-            target = target.Replace("AUX", "");
-            target = target.Replace("AUx", "");
-            target = target.Replace("AuX", "");
-            target = target.Replace("aUX", "");
-            target = target.Replace("aUx", "");
-            target = target.Replace("aux", "");
+            target = Regex.Replace(target, @"\baux\b", "", RegexOptions.IgnoreCase);
             return target;
         }
     }

@@ -126,17 +126,21 @@ namespace ToolsHelper.Tool
             int myparentpid = processid;
             string Query = string.Format("SELECT ParentProcessId " + "FROM Win32_Process " + "WHERE ProcessId = {0}", myparentpid);
             //此处可能会抛出进程不存在的异常，请try catch
-            ManagementObjectSearcher search = new ManagementObjectSearcher("root\\CIMV2", Query);
-            ManagementObjectCollection.ManagementObjectEnumerator enumerator = search.Get().GetEnumerator();
-            // No row means the process has already exited; the exception reaches the caller.
-            if (!enumerator.MoveNext())
+            uint ParentProcessId;
+            using (ManagementObjectSearcher search = new ManagementObjectSearcher("root\\CIMV2", Query))
+            using (ManagementObjectCollection results = search.Get())
+            using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = results.GetEnumerator())
             {
-                throw new Exception("Huh?");  //N.B, this is probably a race condition
+                // No row means the process has already exited; the exception reaches the caller.
+                if (!enumerator.MoveNext())
+                {
+                    throw new Exception("Huh?");  //N.B, this is probably a race condition
+                }
+                ManagementBaseObject managementObj = enumerator.Current;
+                // WMI gives ParentProcessId as a boxed uint32, so it must be unboxed as uint before
+                // the int cast; unboxing straight to int throws.
+                ParentProcessId = (uint)managementObj["ParentProcessId"];
             }
-            ManagementBaseObject managementObj = enumerator.Current;
-            // WMI gives ParentProcessId as a boxed uint32, so it must be unboxed as uint before
-            // the int cast; unboxing straight to int throws.
-            uint ParentProcessId = (uint)managementObj["ParentProcessId"];
             Process parentProc = null;
             try
             {
