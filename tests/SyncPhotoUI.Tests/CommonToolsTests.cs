@@ -60,7 +60,7 @@ namespace SyncPhotoUI.Tests
 
         [Theory]
         [InlineData(0L, "0")]
-        [InlineData(512L, "512.00 B")]
+        [InlineData(512L, "512 B")]
         [InlineData(1536L, "1.50 KB")]
         [InlineData(1572864L, "1.50 MB")]
         [InlineData(1610612736L, "1.50 GB")]

@@ -86,6 +86,7 @@ namespace SyncPhotoUI.Animation
             lock (locker)
             {
                 if (_mainwindow == null) return;
+                Border hideBorder = ShowBorder;
                 ShowBorder = GetAnimationObject(currShowView);
                 // CurrShowView is updated before the null check below, so it changes even when no
                 // animation runs.
@@ -104,11 +105,13 @@ namespace SyncPhotoUI.Animation
                 DoubleAnimation f_animation = new DoubleAnimation(ShowBorder.Opacity, 0, new Duration(TimeSpan.FromSeconds(1)));
                 Storyboard.SetTargetName(f_animation, "HidePanel");
                 Storyboard.SetTargetProperty(f_animation, new PropertyPath(Border.OpacityProperty));
-                // The previous fade-out is stopped before it is replaced, so two fade-outs never
-                // drive the same opacity.
+                // The previous fade-out is stopped on the view it was begun on before it is replaced,
+                // so two fade-outs never drive the same opacity and its completion never fires. That
+                // view is collapsed as its completion would have done, unless it takes part again.
                 if (f_storyboard != null)
                 {
-                    f_storyboard.Stop();
+                    f_storyboard.Stop(hideBorder);
+                    if (hideBorder != null && hideBorder != ShowBorder && hideBorder != SoonShowBorder) hideBorder.Visibility = Visibility.Collapsed;
                     f_storyboard = null;
                 }
                 f_storyboard = new Storyboard();
@@ -271,6 +274,8 @@ namespace SyncPhotoUI.Animation
             Panel.SetZIndex(SoonShowBorder, 1);
             SoonShowBorder.Opacity = 0.4;
             SoonShowBorder.Visibility = Visibility.Visible;
+            // A view that was collapsed has no ActualWidth until it is laid out again.
+            SoonShowBorder.UpdateLayout();
             // A left margin equal to its own width starts the view just off the right edge. For
             // example, a width of 800 starts at margin 800 and slides to 0 over 0.7 s.
             SoonShowBorder.Margin = new Thickness(SoonShowBorder.ActualWidth, 0, 0, 0);

@@ -55,6 +55,7 @@ namespace SyncPhotoUI.Controls
             if (e.NewValue != null && !string.IsNullOrEmpty(e.NewValue.ToString()))
             {
                 var stream = Application.GetResourceStream(new Uri("pack://application:,,," + (string)e.NewValue));
+                stream?.Stream.Dispose();
             }
 
         }

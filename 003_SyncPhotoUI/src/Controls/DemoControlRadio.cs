@@ -95,7 +95,11 @@ namespace SyncPhotoUI.Controls
         /// </summary>
         private static void ImageSourceChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var stream = Application.GetResourceStream(new Uri("pack://application:,,," + (string)e.NewValue));
+            if (e.NewValue != null && !string.IsNullOrEmpty(e.NewValue.ToString()))
+            {
+                var stream = Application.GetResourceStream(new Uri("pack://application:,,," + (string)e.NewValue));
+                stream?.Stream.Dispose();
+            }
         }
         #endregion
 

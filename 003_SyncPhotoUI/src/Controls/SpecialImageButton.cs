@@ -120,7 +120,11 @@ namespace SyncPhotoUI.Controls
         {
             // A value that does not form a valid URI makes the Uri constructor throw inside the
             // property change.
-            var ImageSourceStr = Application.GetResourceStream(new Uri("pack://application:,,," + e.NewValue as string));
+            if (e.NewValue != null && !string.IsNullOrEmpty(e.NewValue.ToString()))
+            {
+                var ImageSourceStr = Application.GetResourceStream(new Uri("pack://application:,,," + e.NewValue as string));
+                ImageSourceStr?.Stream.Dispose();
+            }
         }
 
         /// <summary>

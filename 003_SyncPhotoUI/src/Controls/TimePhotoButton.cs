@@ -101,6 +101,7 @@ namespace SyncPhotoUI.Controls
             if (e.NewValue != null && !string.IsNullOrEmpty(e.NewValue.ToString()))
             {
                 var ImageSourceStr = Application.GetResourceStream(new Uri("pack://application:,,," + e.NewValue as string));
+                ImageSourceStr?.Stream.Dispose();
             }
         }
 

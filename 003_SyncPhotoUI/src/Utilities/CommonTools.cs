@@ -59,14 +59,14 @@ namespace SyncPhotoUI.Utilities
             {
                 // Example: 1,572,864 bytes gives temp 1.5 and tempKB 1536, which prints "1.50 MB".
                 // Negative sizes fall into the byte branch.
-                decimalPoints += 1;
+                string format = "{0:F" + decimalPoints + "}";
                 //1048576 = 1024 * 1024 1MB
                 double temp = fileSizeBytes / (1024.0 * 1024.0);
                 //1024为1kb
                 double tempKB = fileSizeBytes / (1024.0);
                 if (fileSizeBytes < 1024)
                 {
-                    value = String.Format("{0:F2}", fileSizeBytes) + " B";
+                    value = fileSizeBytes + " B";
                 }
                 else
                 {
@@ -76,17 +76,17 @@ namespace SyncPhotoUI.Utilities
                     {
                         //1024 * 1024 * 1024
                         double gb = fileSizeBytes / (1024.0 * 1024.0 * 1024.0);
-                        value = String.Format("{0:F2}", Math.Round(gb, decimalPoints)) + " GB";
+                        value = String.Format(format, Math.Round(gb, decimalPoints)) + " GB";
                     }
                     else
                     {
                         if (tempKB > 1024)
                         {
-                            value = String.Format("{0:F2}", Math.Round(temp, decimalPoints)) + " MB";
+                            value = String.Format(format, Math.Round(temp, decimalPoints)) + " MB";
                         }
                         else
                         {
-                            value = String.Format("{0:F2}", Math.Round(tempKB, decimalPoints)) + " KB";
+                            value = String.Format(format, Math.Round(tempKB, decimalPoints)) + " KB";
                         }
                     }
                 }
@@ -392,7 +392,7 @@ namespace SyncPhotoUI.Utilities
         public static Dictionary<string, List<string>> GetImportPhotoPath(bool IsSubFolder)
         {
             // Result keys: "add" for individually picked files; the chosen folder's own name when
-            // searching without creating albums; one key per source folder when creating albums.
+            // not creating albums; one key per source folder when creating albums.
             Dictionary<string, List<string>> FilerDic = new Dictionary<string, List<string>>();
 
             ImportOption ImportOption_View = new ImportOption(IsSubFolder);
@@ -477,12 +477,12 @@ namespace SyncPhotoUI.Utilities
                             if (tempFilePath != null && tempFilePath.Count > 0)
                             {
                                 //这种情况下没有建相簿
-                                if (IsSearch && !IsCreateAlbum)
+                                if (!IsCreateAlbum)
                                 {
                                     FilerDic.Add(NewAlbumName, tempFilePath);
                                 }
                                 //这种情况下需要建相簿
-                                if (IsSearch && IsCreateAlbum)
+                                if (IsCreateAlbum)
                                 {
                                     int i = 0;
                                     foreach (string str in tempFilePath)
@@ -606,15 +606,18 @@ namespace SyncPhotoUI.Utilities
             // The MaxWorkingSet setter throws when the value is below MinWorkingSet or outside
             // what the process allows. The fallback then caps the maximum at the current minimum.
             // maxWorkingSet is in bytes.
-            IntPtr minWorkingSet = Process.GetCurrentProcess().MinWorkingSet;
+            using (Process process = Process.GetCurrentProcess())
+            {
+                IntPtr minWorkingSet = process.MinWorkingSet;
 
-            try
-            {
-                Process.GetCurrentProcess().MaxWorkingSet = new IntPtr(maxWorkingSet);
-            }
-            catch (Exception ex)
-            {
-                Process.GetCurrentProcess().MaxWorkingSet = minWorkingSet;
+                try
+                {
+                    process.MaxWorkingSet = new IntPtr(maxWorkingSet);
+                }
+                catch (Exception ex)
+                {
+                    process.MaxWorkingSet = minWorkingSet;
+                }
             }
         }
 

@@ -20,7 +20,7 @@ namespace SyncPhotoUI.Utilities
         /// paired with it so each conversion releases its handle.
         /// </summary>
         [DllImport("gdi32")]
-        private static extern int DeleteObject(IntPtr o); 
+        internal static extern int DeleteObject(IntPtr o); 
 
         /// <summary>
         /// 将一个byte[]转成BitMapSource
@@ -39,10 +39,14 @@ namespace SyncPhotoUI.Utilities
                     System.IO.MemoryStream stream = new System.IO.MemoryStream(IconByte);
                     // Copying the stream-backed bitmap into a new Bitmap detaches it from the
                     // stream, so the stream can be closed before the copy is used.
-                    System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(new System.Drawing.Bitmap(stream));
+                    System.Drawing.Bitmap streambmp = new System.Drawing.Bitmap(stream);
+                    System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(streambmp);
+                    streambmp.Dispose();
                     // The icon is always forced to 25x25 pixels, whatever its original size or
                     // shape.
+                    System.Drawing.Bitmap orgbmp = bmp;
                     bmp = KiResizeImage(bmp, 25, 25, 0);
+                    orgbmp.Dispose();
                     stream.Close();
                     // TransFormBitmapSource disposes the bitmap it is given.
                     bitsource = TransFormBitmapSource(bmp);
@@ -135,6 +139,8 @@ namespace SyncPhotoUI.Utilities
             }
             if (tmpmemoryStream != null && tmpmemoryStream.Length > 0)
             {
+                // The copy leaves the position at the end; the decoders read from the position.
+                tmpmemoryStream.Position = 0;
                 // Orientation 0 shows the photo as stored. Any other value is used as a rotation
                 // angle in degrees.
                 if (Orientation != 0)

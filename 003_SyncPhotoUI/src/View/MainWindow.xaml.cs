@@ -42,7 +42,7 @@ namespace SyncPhotoUI.View
 
             if (mainWindow != null)
             {
-                IntPtr windowPtr = new WindowInteropHelper(this).Handle;
+                IntPtr windowPtr = new WindowInteropHelper(this).EnsureHandle();
                 mainWindow.WindowIntPtr = windowPtr;
             }
         }
@@ -271,7 +271,7 @@ namespace SyncPhotoUI.View
             if (mainWindow != null)
             {
                 SendEmailWindow window = new SendEmailWindow();
-                IntPtr windowPtr = new WindowInteropHelper(window).Handle;
+                IntPtr windowPtr = new WindowInteropHelper(window).EnsureHandle();
                 ViewModel.Window.SendEmailViewModel sendEmailVM = new ViewModel.Window.SendEmailViewModel(windowPtr, mainWindow, window.DevicePanel, window);
                 window.DataContext = sendEmailVM;
                 window.Owner = this;

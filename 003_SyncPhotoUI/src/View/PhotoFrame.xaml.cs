@@ -22,7 +22,7 @@ namespace SyncPhotoUI.View
             // 设置窗口尺寸
             this.Height = MainWindowManager.CreateInstence().PanelHeigth;
             // Stretch the divider line down the panel's full height.
-            this.LineBorder.Height = this.ActualHeight;
+            this.LineBorder.Height = this.Height;
         }
     }
 }

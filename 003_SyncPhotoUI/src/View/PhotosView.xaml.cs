@@ -101,15 +101,11 @@ namespace SyncPhotoUI.View
             {
                 return;
             }
-            IList selectItems = ImageListView.SelectedItems;
-            if (selectItems != null && selectItems.Count > 0)
+            // The start point is recorded for every left press, also one that makes the first
+            // selection, so the threshold in MouseMove measures from this press.
+            if (e.ChangedButton == MouseButton.Left)
             {
-                // The start point is only recorded for a left press when something is already
-                // selected. Otherwise the threshold in MouseMove compares against an older point.
-                if (e.ChangedButton == MouseButton.Left)
-                {
-                    _lastMouseDown = e.GetPosition(this);
-                }
+                _lastMouseDown = e.GetPosition(this);
             }
         }
 
@@ -297,11 +293,12 @@ namespace SyncPhotoUI.View
         /// </summary>
         private void PhotoListView_Drop(object sender, DragEventArgs e)
         {
-            // Dropped paths are read and folders are expanded on a new thread. Only the
-            // CommonImport call is marshalled back to the UI thread.
+            // Dropped paths are read here on the UI thread, while the drag data is still valid.
+            // Folders are expanded on a new thread. Only the CommonImport call is marshalled back
+            // to the UI thread.
+            Array DropFiles = e.Data.GetData(DataFormats.FileDrop) as Array;
             Thread th = new Thread(delegate()
                 {
-                    Array DropFiles = e.Data.GetData(DataFormats.FileDrop) as Array;
                     if (DropFiles != null && DropFiles.Length > 0)
                     {
                         //获取拖动文件列表

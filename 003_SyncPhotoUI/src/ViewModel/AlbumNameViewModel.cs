@@ -191,6 +191,7 @@ namespace SyncPhotoUI.ViewModel
             MsgTipsVis = Visibility.Visible;
             // After 3 seconds the tip hides, and the text box gets focus with its text selected,
             // ready for retyping.
+            _timer.Tick -= new EventHandler(OnTick);
             _timer.Tick += new EventHandler(OnTick);
             _timer.Interval = TimeSpan.FromSeconds(3);
             _timer.Start();

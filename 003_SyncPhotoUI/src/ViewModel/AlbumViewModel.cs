@@ -52,6 +52,10 @@ namespace SyncPhotoUI.ViewModel
         /// title on rename.
         /// </summary>
         private Dictionary<string, string> AlbumDiction = new Dictionary<string, string>();
+        /// <summary>
+        /// Lets only one tile load run at a time.
+        /// </summary>
+        private readonly object _albumLoadLock = new object();
 
         #region Member
         int _albumCount = 0;
@@ -227,7 +231,13 @@ namespace SyncPhotoUI.ViewModel
             // which must be the UI thread, and tiles are added back through the dispatcher.
             Thread thread = new Thread(new ThreadStart(() =>
                 {
-                    CreateAlbumContent();
+                    lock (_albumLoadLock)
+                    {
+                        // An earlier load may have added tiles after the Clear above, so this one
+                        // starts from an empty collection again.
+                        Application.Current.Dispatcher.Invoke(new Action(() => AlbumCollection.Clear()));
+                        CreateAlbumContent();
+                    }
                 }));
             thread.Start();            
         }
@@ -405,12 +415,17 @@ namespace SyncPhotoUI.ViewModel
                             using (MemoryStream stream = new MemoryStream(bytes))
                             {
                                 stream.Write(bytes, 0, bytes.Length);
+                                // Write leaves the stream at its end; decoding starts from the beginning.
+                                stream.Position = 0;
                                 img = System.Drawing.Image.FromStream(stream, true);
-                            }
-                            if (img != null)
-                            {
-                                System.Drawing.Bitmap bitm = new System.Drawing.Bitmap(img);
-                                AlbumInfoVM.AlbumCoverImg = SyncPhotoUI.Utilities.ImageHelper.TransFormBitmapSource(bitm);
+                                // The image reads from the stream, so it is copied before the stream closes.
+                                // TransFormBitmapSource disposes the copy; the image is disposed here.
+                                if (img != null)
+                                {
+                                    System.Drawing.Bitmap bitm = new System.Drawing.Bitmap(img);
+                                    img.Dispose();
+                                    AlbumInfoVM.AlbumCoverImg = SyncPhotoUI.Utilities.ImageHelper.TransFormBitmapSource(bitm);
+                                }
                             }
                         })); 
                     }
@@ -1211,10 +1226,10 @@ namespace SyncPhotoUI.ViewModel
                         // The stamp is year, month, day, hour, seconds, minutes, in that order. At
                         // 14:05:09 its last six digits are 140905. Fourteen digits fit in a long.
                         long FolderTime = long.Parse(System.DateTime.Now.ToString("yyyyMMddHHssmm"));
-                        // Only one bump is tried. A second folder in the same second gets the
-                        // stamp plus 1 (…140905 becomes …140906, in the minutes field). A third
-                        // collides again and Add throws.
-                        if (pathAblum.ContainsKey(FolderTime.ToString()))
+                        // The stamp is bumped until unused. A second folder in the same second gets
+                        // the stamp plus 1 (…140905 becomes …140906, in the minutes field), a third
+                        // plus 2, and so on.
+                        while (pathAblum.ContainsKey(FolderTime.ToString()))
                         {
                             FolderTime = FolderTime + 1;
                         }
@@ -1260,24 +1275,25 @@ namespace SyncPhotoUI.ViewModel
 
         /// <summary>
         /// Returns the name unchanged when no tile has exactly that title. When an album titled
-        /// "Holiday" already exists, the result for "Holiday" is "Holiday_1".
+        /// "Holiday" already exists, the result for "Holiday" is "Holiday_1", or one past the
+        /// highest existing "Holiday_N" (for example "Holiday_2" when "Holiday_1" exists).
         /// </summary>
         private string CheckAlbumExist(string AlbumName)
         {
             string TempAlbumName = AlbumName;
             if (AlbumCollection != null && AlbumCollection.Count > 0)
             {
-                IEnumerable<AlbumInfoViewModel> AlbumList = AlbumCollection.Where(a => a.AlbumTitle == AlbumName);
-                if (AlbumList != null && AlbumList.Count() > 0)
+                IEnumerable<AlbumInfoViewModel> AlbumList = AlbumCollection.Where(a => a.AlbumTitle == AlbumName || (a.AlbumTitle != null && a.AlbumTitle.StartsWith(AlbumName + "_")));
+                if (AlbumList != null && AlbumList.Any(a => a.AlbumTitle == AlbumName))
                 {
                     List<int> AlbumIndex = new List<int>();
 
                     foreach (AlbumInfoViewModel item in AlbumList)
                     {
                         string tempIndex = item.AlbumTitle.Replace(AlbumName, "").Replace("_", "");
-                        if(!string.IsNullOrEmpty(tempIndex))
+                        int tempkey;
+                        if(!string.IsNullOrEmpty(tempIndex) && int.TryParse(tempIndex, out tempkey))
                         {
-                            int tempkey = Convert.ToInt32(tempIndex);
                             AlbumIndex.Add(tempkey);
                         }
                     }
@@ -1302,7 +1318,8 @@ namespace SyncPhotoUI.ViewModel
 
         /// <summary>
         /// Writes every album reported by CheckLastsyncedPlist with WriteAlbumPlist, stamped with
-        /// the current time. Albums written in the same second share a real name.
+        /// the current time. Each album is stamped at least one second after the previous one, so
+        /// albums written in the same second still get distinct real names.
         /// </summary>
         private void ReadSyncPlistGetNullAlbum()
         {
@@ -1313,9 +1330,15 @@ namespace SyncPhotoUI.ViewModel
             if(NullAlbumList!=null && NullAlbumList.Count>0)
             {
                 BuildAlbum buildAlbum = new BuildAlbum(_ipod);
+                DateTime NextTime = DateTime.MinValue;
                 foreach (PhotoAlbum item in NullAlbumList)
                 {
                     DateTime dtNow = System.DateTime.Now;
+                    if (dtNow < NextTime)
+                    {
+                        dtNow = NextTime;
+                    }
+                    NextTime = dtNow.AddSeconds(1);
                     string AlbumTime = dtNow.ToString("yyyy-MM-dd HH:mm:ss");
                     string AlbumRealName = dtNow.ToString("yyyyMMddHHmmss");
                     buildAlbum.WriteAlbumPlist(item.Title, AlbumRealName, AlbumTime);

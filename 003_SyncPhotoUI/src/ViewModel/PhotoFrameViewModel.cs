@@ -266,7 +266,10 @@ namespace SyncPhotoUI.ViewModel {
                             // A worker thread waits one second and then queues the loading dialog
                             // on the UI dispatcher, so this method returns and the new view is
                             // assigned before the dialog opens. ShowDialog runs modally on the UI
-                            // thread.
+                            // thread. The album and view model are captured here and put back into the
+                            // fields just before loading, since another album may be chosen meanwhile.
+                            PhotoAlbum loadAlbumItem = photoAlbumItem;
+                            PhotosViewModel loadPhotosVm = photosvm;
                             ThreadStart ts = () =>
                             {
                                 Thread.Sleep(1000);
@@ -279,7 +282,7 @@ namespace SyncPhotoUI.ViewModel {
                                     viewModel.IsRefreshDate = true;
                                     // The photos are loaded only when the dialog raises
                                     // RefreshEvent, through LoadPhotoDataEvent.
-                                    viewModel.RefreshEvent += new MessageViewModel.RefreshEventHandler(LoadPhotoDataEvent);
+                                    viewModel.RefreshEvent += new MessageViewModel.RefreshEventHandler(s => { photoAlbumItem = loadAlbumItem; photosvm = loadPhotosVm; LoadPhotoDataEvent(s); });
                                     msgView.DataContext = viewModel;
                                     msgView.ShowDialog();
                                 }));
@@ -297,7 +300,7 @@ namespace SyncPhotoUI.ViewModel {
 
         /// <summary>
         /// This reads the photoAlbumItem and photosvm fields as they stand when the dialog raises
-        /// its event. Those are the values LoadPhotosViewControl last assigned.
+        /// its event. The dialog's handler first sets them back to the album it was opened for.
         /// </summary>
         private void LoadPhotoDataEvent(object sender)
         {

@@ -1222,13 +1222,13 @@ namespace SyncPhotoUI.ViewModel
                 {
                     ImageAlbumItem imageAlbumitem = item.ImageItem;
                     PhotosInfoViewModel photoItemVm = new PhotosInfoViewModel();
-                    photoItemVm.PhotosKey =Convert.ToInt32(imageAlbumitem.Artwork.Id);
                     // Names are positional, starting at "Photos (0)", and are not taken from the
                     // photo.
                     photoItemVm.PhotoName ="Photos (" + num + ")";
 
                     if (imageAlbumitem.Artwork != null)
                     {
+                        photoItemVm.PhotosKey =Convert.ToInt32(imageAlbumitem.Artwork.Id);
                         photoItemVm.FileSize = imageAlbumitem.Artwork.OriginalImageSize;
                         photoItemVm.FileSizeStr = CommonTools.GetFileSizeString(imageAlbumitem.Artwork.OriginalImageSize,2);
                     }
@@ -1770,13 +1770,14 @@ namespace SyncPhotoUI.ViewModel
                         {
                             if (_ipod.DeviceInfo.IsAirSync)
                             {
-                                // DeletePhotosList is kept between calls and appended to. The
-                                // camera-roll path clears it after use, and
-                                // DeletePhoto_RefreshEvent reads it to decide whether to reload.
+                                // DeletePhotosList is kept between calls but emptied here, so it
+                                // holds only this delete's photos. DeletePhoto_RefreshEvent reads
+                                // it to decide whether to reload.
                                 if (DeletePhotosList == null)
                                 {
                                     DeletePhotosList = new List<PhotosInfoViewModel>();
                                 }
+                                DeletePhotosList.Clear();
                                 List<int> KeyList = new List<int>();
                                 SoftwareInfo info = SoftwareInfo.getInstence();
                                 ///如果需要提醒
@@ -2089,11 +2090,13 @@ namespace SyncPhotoUI.ViewModel
                         else
                         {
                             LogMessager.WriteInfo("Delete CameraRoll Photos Is Null.");
+                            CloseMessage(sender);
                         }
                     }
                 else
                 {
                     LogMessager.WriteInfo("Delete CameraRoll Photos Is Null.");
+                    CloseMessage(sender);
                 }
                 });
 
@@ -2556,6 +2559,10 @@ namespace SyncPhotoUI.ViewModel
                     {
                         RefreshMenuInfo(true, sender);
                     }
+                    else
+                    {
+                        CloseMessage(sender);
+                    }
                 }
                 else
                 {
@@ -2684,6 +2691,10 @@ namespace SyncPhotoUI.ViewModel
                                 if (this._photoImages != null && this._photoImages.Count > 0)
                                 {
                                     this.LoadCDBPhotos(sender);
+                                }
+                                else
+                                {
+                                    CloseMessage(sender);
                                 }
                             }
                         }));

@@ -61,7 +61,7 @@ namespace SyncPhotoUI.Controls.WebBrowseControl
             if (e.Cancel) return;
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                this.Owner.Close();
+                this.Owner?.Close();
             }), new object[0]);
         }
         public void OnSizeLocationChanged()

@@ -163,7 +163,6 @@ namespace SyncPhotoUI.View.Dialog
         {
             // The dialog stays open, without saving the path, when the path is empty or no album
             // box is checked.
-            this.DialogResult = true;
             string exportPath = TxtExportPath.Text;
             if (!string.IsNullOrEmpty(exportPath))
             {
@@ -215,6 +214,7 @@ namespace SyncPhotoUI.View.Dialog
                 // The path is saved only after a valid selection, and before the window closes.
                 WriteExportPath(exportPath);
                 this.ExportPath = exportPath;
+                this.DialogResult = true;
                 this.Close();
             }
         }
@@ -252,6 +252,7 @@ namespace SyncPhotoUI.View.Dialog
             string pictruesPath = "";
             RegistryKey regKey = OpenRegistryPath(Registry.CurrentUser, "\\software\\microsoft\\windows\\currentversion\\explorer\\shell folders");
             string myDocumentPath = regKey.GetValue("Personal").ToString();
+            regKey.Close();
             if (!string.IsNullOrEmpty(myDocumentPath))
             {
                 pictruesPath = myDocumentPath.Replace("Documents", "Pictures");

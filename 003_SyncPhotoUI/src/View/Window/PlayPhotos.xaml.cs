@@ -102,12 +102,12 @@ namespace SyncPhotoUI.View.Window
         {
             if (this.storyboard != null)
             {
-                this.storyboard.Stop();
+                this.storyboard.Stop(this.perviewImg);
                 this.storyboard = null;
             }
             if (this.bv_storyboard != null)
             {
-                this.bv_storyboard.Stop();
+                this.bv_storyboard.Stop(this.PerviewBorder);
                 this.bv_storyboard = null;
             }
             if (this._playPhotos != null)
@@ -369,9 +369,9 @@ namespace SyncPhotoUI.View.Window
                     if (myclock.CurrentState == ClockState.Stopped)
                     { 
                         this.perviewImg.Source = this._nextImage;
-                        // Photos narrower than the screen height keep their own size; larger ones
+                        // Photos shorter than the screen height keep their own size; larger ones
                         // get the square screen-height box.
-                        if (this._nextImage.Width < this.workAreaHeight)
+                        if (this._nextImage.Height < this.workAreaHeight)
                         {
                             this.perviewImg.Width = this._nextImage.Width;
                             this.perviewImg.Height = this._nextImage.Height;
@@ -467,7 +467,7 @@ namespace SyncPhotoUI.View.Window
         {
             if (e.Key == Key.Escape)
             {
-                this.Close();
+                this.CloseBtn_Click(sender, e);
             }
         }
 
@@ -475,7 +475,7 @@ namespace SyncPhotoUI.View.Window
         {
             if (e.ClickCount == 2)
             {
-                this.Close();
+                this.CloseBtn_Click(sender, e);
             }
         }
 

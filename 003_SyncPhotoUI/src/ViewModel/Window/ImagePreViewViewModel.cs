@@ -190,6 +190,8 @@ namespace SyncPhotoUI.ViewModel.Window
                         catch (Exception exp)
                         {
                             LogMessager.WriteInfo(exp.Message);
+                            // The dropped item no longer counts in SelectTotal.
+                            perviewItem.IsSelected = false;
                         }
                     }
                 }
@@ -265,19 +267,19 @@ namespace SyncPhotoUI.ViewModel.Window
         /// <param name="cuttype">H:宽度大于高度，按高度居中裁剪  W:其余情况，按宽度居中裁剪</param>
         public System.Drawing.Image GenerateResizedImage(System.Drawing.Image originalImage, int formatWidth, int formatHeigth, PixelFormat pixelformat, string cuttype)//裁剪图片
         {
+            Bitmap b = null;
             try
             {
                 // Draws a centred square cut of originalImage into a new bitmap of the given size.
-                // It always disposes originalImage on success, and it returns null on any
-                // exception.
+                // It always disposes originalImage, and it returns null on any exception.
                 int newWidth = formatWidth;
                 int newHeigth = formatHeigth;
-                Bitmap b = new Bitmap(newWidth, newHeigth, pixelformat);
+                b = new Bitmap(newWidth, newHeigth, pixelformat);
                 Graphics g = Graphics.FromImage(b);
                 g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                 g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-                g.DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black), 0, 0, b.Width, b.Height);
+                using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Black)) g.DrawRectangle(pen, 0, 0, b.Width, b.Height);
                 int saveWidth = newWidth;
                 int saveHeigth = newHeigth;
                 System.Drawing.Rectangle Rect = new System.Drawing.Rectangle(0, 0, saveWidth, saveHeigth);
@@ -311,11 +313,14 @@ namespace SyncPhotoUI.ViewModel.Window
                     copyAreaHeigth = originalImage.Width * saveHeigth / saveWidth;
                 }
                 g.DrawImage(originalImage, Rect, new System.Drawing.Rectangle(copyAreaX, copyAreaY, copyCutSize, copyAreaHeigth), System.Drawing.GraphicsUnit.Pixel);
+                g.Dispose();
                 originalImage.Dispose();
                 return b;
             }
             catch (Exception)
             {
+                if (b != null) b.Dispose();
+                originalImage.Dispose();
                 return null;
             }
         }
@@ -332,9 +337,10 @@ namespace SyncPhotoUI.ViewModel.Window
             g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.High;
-            g.DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.White), 0, 0, scalwidth, scalheight);
+            using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.White)) g.DrawRectangle(pen, 0, 0, scalwidth, scalheight);
             Rectangle source = new Rectangle(0, 0, scalwidth, scalheight);
             g.DrawImage(originalImage, source, new Rectangle(0, 0, originalImage.Width, originalImage.Height), GraphicsUnit.Pixel);
+            g.Dispose();
             try
             {
                 originalImage.Dispose();
@@ -353,9 +359,11 @@ namespace SyncPhotoUI.ViewModel.Window
             // A null bitmap returns null, and the item's ThumbPhoto is then set to null.
             if (bitMap != null)
             {
-                bmpSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitMap.GetHbitmap(),
+                IntPtr hBitmap = bitMap.GetHbitmap();
+                bmpSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                 IntPtr.Zero, Int32Rect.Empty,
                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                ImageHelper.DeleteObject(hBitmap);
                 bitMap.Dispose();
                 bitMap = null;
             }

@@ -265,29 +265,38 @@ namespace SyncPhotoUI.ViewModel.Window
                         string bodyContent = string.Format(LanguageResManager.GetResourceValue("SupportWindow_SendEmail_Success_body"), "\r\n");
                         // The mail is sent on a separate thread so the dialog stays responsive
                         // while the native SendMail call runs. The catch below covers only
-                        // preparing and starting this thread; an exception thrown inside the
-                        // thread body is not handled there.
+                        // preparing and starting this thread; a failure inside the thread body,
+                        // such as a missing SendMail.dll, is caught there and shows the same
+                        // message on the dialog's thread.
                         Thread workThread = new Thread(() =>
                         {
-                            if (SendMail("logfile@vendor.example", subject, bodyContent, pathzip))
-                            { }
-                            else
+                            try
                             {
-                                // The captured bodyContent is replaced with the failure text. As
-                                // in the success text, the line break is supplied as argument {0}
-                                // of the resource string.
-                                bodyContent = string.Format(LanguageResManager.GetResourceValue("SupportWindow_SendEmail_Fail_body"), "\r\n");
-                                // The fallback opens the default mail client with the subject and
-                                // the failure body already filled in.
-                                String STR = "mailto:logfile@vendor.example?subject=" + subject + "&body=" + bodyContent;
-                                // The archive path goes in the parameters argument. A show command
-                                // of 1 is SW_SHOWNORMAL.
-                                ShellExecute(_windowIntPtr, "open", STR, pathzip, null, 1);
+                                if (SendMail("logfile@vendor.example", subject, bodyContent, pathzip))
+                                { }
+                                else
+                                {
+                                    // The captured bodyContent is replaced with the failure text. As
+                                    // in the success text, the line break is supplied as argument {0}
+                                    // of the resource string.
+                                    bodyContent = string.Format(LanguageResManager.GetResourceValue("SupportWindow_SendEmail_Fail_body"), "\r\n");
+                                    // The fallback opens the default mail client with the subject and
+                                    // the failure body already filled in.
+                                    String STR = "mailto:logfile@vendor.example?subject=" + Uri.EscapeDataString(subject) + "&body=" + Uri.EscapeDataString(bodyContent);
+                                    // The archive path goes in the parameters argument. A show command
+                                    // of 1 is SW_SHOWNORMAL.
+                                    ShellExecute(_windowIntPtr, "open", STR, pathzip, null, 1);
 
-                                // This opens the folder holding logfile.zip, so the user can find
-                                // the archive and attach it by hand.
-                                if (!string.IsNullOrEmpty(ZipFileOutPut))
-                                    ShellExecute(_windowIntPtr, "open", ZipFileOutPut, null, null, 1);
+                                    // This opens the folder holding logfile.zip, so the user can find
+                                    // the archive and attach it by hand.
+                                    if (!string.IsNullOrEmpty(ZipFileOutPut))
+                                        ShellExecute(_windowIntPtr, "open", ZipFileOutPut, null, null, 1);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                                Application.Current.Dispatcher.Invoke(new Action(() => ShowDialogMessage(LanguageResManager.GetResourceValue("Message_About_NoEmail"))));
                             }
                         });
                         workThread.Start();
@@ -420,6 +429,7 @@ namespace SyncPhotoUI.ViewModel.Window
                 }
                 catch (Exception ex)
                 {
+                    IsCancel = true;
                     LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
                 }
                 #region 将文件从临时文件夹中删除
@@ -693,8 +703,9 @@ namespace SyncPhotoUI.ViewModel.Window
         /// </summary>
         private void ReadDBToFolder(IPod ipod, string DeviceName, string dPath)
         {
-            // The device name is used as the folder name exactly as it is.
-            string FolderPath = Path.Combine(dPath, DeviceName);
+            // The device name is used as the folder name, with characters invalid in file names
+            // (separators included) replaced by '_'.
+            string FolderPath = Path.Combine(dPath, string.Join("_", DeviceName.Split(Path.GetInvalidFileNameChars())));
                 #region
             if (!Directory.Exists(FolderPath))
             {
