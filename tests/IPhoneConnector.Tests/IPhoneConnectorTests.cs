@@ -104,10 +104,7 @@ namespace IPhoneConnector.Tests
 
         private static Dictionary<string, object> RecordsOnDevice(IPhone iphone)
         {
-            MobileSyncService sync = new MobileSyncService();
-            sync.InitSyncService(iphone);
-            sync.StartMobileSyncService();
-            Assert.True(sync.MobileSyncStatus);
+            MobileSyncService sync = StartSync(iphone);
             List<object> reply = sync.StartQuerySessionWithDomain(Contacts);
             sync.EndSessionWidthDomain(Contacts);
             Assert.True(sync.StopMobileSyncService());
@@ -207,40 +204,29 @@ namespace IPhoneConnector.Tests
             // messages: version exchange, sync data class, get changes (its reply is cut in half)
             string folder = DeviceFolder("SN-DROP", 5, 3);
             WriteRecord(folder, "1", "Anna");
-            MobileSyncService sync = new MobileSyncService();
-            sync.InitSyncService(Plug("SN-DROP"));
-            sync.StartMobileSyncService();
-            Assert.True(sync.MobileSyncStatus);
+            MobileSyncService sync = StartSync(Plug("SN-DROP"));
 
-            System.Threading.Tasks.Task session = System.Threading.Tasks.Task.Run(() =>
-            {
-                if (kind == "insert")
-                {
-                    Assert.Null(sync.StartInsertSessionWithDomain(Contacts, "anchor-1"));
-                }
-                else if (kind == "modify")
-                {
-                    sync.StartModifySessionWithDomain(Contacts, "anchor-2");
-                }
-                else
-                {
-                    sync.StartDeleteSessionWithDomain(Contacts, "anchor-3");
-                }
-            });
+            System.Threading.Tasks.Task session = System.Threading.Tasks.Task.Run(() => Assert.Null(StartSession(sync, kind)));
             Assert.True(session.Wait(TimeSpan.FromSeconds(10)));
             Assert.Null(sync.SendReciveMessage(PListReadWrite.writeXml(new List<object> { "DLMessagePing", "x" }), true));
             sync.StopMobileSyncService();
         }
 
-        private static void Change(IPhone iphone, string kind, string id, object record)
+        private static MobileSyncService StartSync(IPhone iphone)
         {
             MobileSyncService sync = new MobileSyncService();
             sync.InitSyncService(iphone);
             sync.StartMobileSyncService();
             Assert.True(sync.MobileSyncStatus);
+            return sync;
+        }
+
+        /// <summary>Starts an insert, modify or delete session; only insert has a reply to give back.</summary>
+        private static List<object> StartSession(MobileSyncService sync, string kind)
+        {
             if (kind == "insert")
             {
-                Assert.NotNull(sync.StartInsertSessionWithDomain(Contacts, "anchor-1"));
+                return sync.StartInsertSessionWithDomain(Contacts, "anchor-1");
             }
             else if (kind == "modify")
             {
@@ -249,6 +235,17 @@ namespace IPhoneConnector.Tests
             else
             {
                 sync.StartDeleteSessionWithDomain(Contacts, "anchor-3");
+            }
+            return null;
+        }
+
+        private static void Change(IPhone iphone, string kind, string id, object record)
+        {
+            MobileSyncService sync = StartSync(iphone);
+            List<object> started = StartSession(sync, kind);
+            if (kind == "insert")
+            {
+                Assert.NotNull(started);
             }
             List<object> changes = new List<object> { "SDMessageProcessChanges", Contacts, new Dictionary<string, object> { { id, record } }, false, "___EmptyParameterString___" };
             byte[] reply = sync.SendReciveMessage(PListReadWrite.writeXml(changes), true);
