@@ -12,7 +12,7 @@ using Xunit;
 namespace IPhoneConnector.Tests
 {
     /// <summary>
-    /// Jobs 40-44 against the stand-in device (stubs/native/MobileDevice.c): each test builds its device
+    /// The services and the listener against the stand-in device (stubs/native/MobileDevice.c): each test builds its device
     /// folders in a temp dir named by IPHONE_STUB_DEVICES and gets its IPhone from the listener.
     /// Where a test takes a chunk size, the device hands its replies back in pieces of that many bytes;
     /// where it takes a drop, the device is unplugged on the caller's message of that number (0: at once).
