@@ -217,17 +217,17 @@ namespace IPhoneConnector
             lock (readReply)
             {
                 byte[] bytes = null;
-                byte[] num = new byte[4];
+                byte[] lengthBytes = new byte[4];
 
-                int flag = AppleMobileDeviceAPI.AMDServiceConnectionReceive(socket_fd, num, 4);
+                int received = AppleMobileDeviceAPI.AMDServiceConnectionReceive(socket_fd, lengthBytes, 4);
 
-                if (flag != 4)
+                if (received != 4)
                 {
                     return bytes;
                 }
 
-                int xmlLen = BitConverter.ToInt32(ReByte(num), 0);
-                int allFlag = 0;
+                int xmlLen = BitConverter.ToInt32(ReByte(lengthBytes), 0);
+                int receivedBytes = 0;
                 if (xmlLen > 0)
                 {
                     List<byte> bytelist = new List<byte>();
@@ -235,7 +235,7 @@ namespace IPhoneConnector
                     try
                     {
                         xmlbytes = new byte[xmlLen];
-                        allFlag = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
+                        receivedBytes = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
                             socket_fd, xmlbytes, xmlLen
                         );
                     }
@@ -249,7 +249,7 @@ namespace IPhoneConnector
                         return null;
                     }
 
-                    if (allFlag == xmlLen)
+                    if (receivedBytes == xmlLen)
                     {
                         bytes = xmlbytes;
                     }
@@ -257,23 +257,23 @@ namespace IPhoneConnector
                     {
                         while (true)
                         {
-                            if (allFlag <= 0)
+                            if (receivedBytes <= 0)
                             {
                                 break;
                             }
-                            for (int i = 0; i < allFlag; i++)
+                            for (int i = 0; i < receivedBytes; i++)
                             {
                                 bytelist.Add(xmlbytes[i]);
                             }
-                            if (allFlag == xmlLen)
+                            if (receivedBytes == xmlLen)
                             {
                                 break;
                             }
                             else
                             {
-                                xmlLen = xmlLen - allFlag;
+                                xmlLen = xmlLen - receivedBytes;
                                 xmlbytes = new byte[xmlLen];
-                                allFlag = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
+                                receivedBytes = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
                                     socket_fd, xmlbytes, xmlLen
                                 );
                             }

@@ -557,20 +557,20 @@ namespace IPhoneConnector
         protected byte[] ReadXMLReply()
         {
             byte[] bytes = null;
-            byte[] num = new byte[4];
+            byte[] lengthBytes = new byte[4];
 
-            int flag = AppleMobileDeviceAPI.AMDServiceConnectionReceive(socket_fd, num, 4);
+            int received = AppleMobileDeviceAPI.AMDServiceConnectionReceive(socket_fd, lengthBytes, 4);
 
-            if (flag != 4)
+            if (received != 4)
             {
                 return bytes;
             }
 
             ToolsHelper.SysLog.LogMessager.WriteInfo("------------ReadXMLReply------------");
 
-            int xmlLen = BitConverter.ToInt32(ReByte(num), 0);
+            int xmlLen = BitConverter.ToInt32(ReByte(lengthBytes), 0);
 
-            int allFlag = 0;
+            int receivedBytes = 0;
 
             if (xmlLen > 0)
             {
@@ -579,7 +579,7 @@ namespace IPhoneConnector
                 try
                 {
                     xmlbytes = new byte[xmlLen];
-                    allFlag = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
+                    receivedBytes = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
                         socket_fd, xmlbytes, xmlLen
                     );
                 }
@@ -593,7 +593,7 @@ namespace IPhoneConnector
                     return null;
                 }
 
-                if (allFlag == xmlLen)
+                if (receivedBytes == xmlLen)
                 {
                     bytes = xmlbytes;
                 }
@@ -608,24 +608,24 @@ namespace IPhoneConnector
 
                     do
                     {
-                        for (int i = 0; i < allFlag; i++)
+                        for (int i = 0; i < receivedBytes; i++)
                         {
                             bytelist.Add(xmlbytes[i]);
                         }
 
-                        if (allFlag == xmlLen)
+                        if (receivedBytes == xmlLen)
                         {
                             finished = true;
                             break;
                         }
                         else
                         {
-                            xmlLen = xmlLen - allFlag;
+                            xmlLen = xmlLen - receivedBytes;
 
                             if (xmlLen > 0)
                             {
                                 xmlbytes = new byte[xmlLen];
-                                allFlag = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
+                                receivedBytes = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
                                     socket_fd, xmlbytes, xmlLen
                                 );
                             }
@@ -635,7 +635,7 @@ namespace IPhoneConnector
                                 break;
                             }
                         }
-                    } while (allFlag > 0);
+                    } while (receivedBytes > 0);
 
                     if (!finished)
                     {
