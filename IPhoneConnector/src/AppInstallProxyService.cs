@@ -321,18 +321,18 @@ namespace IPhoneConnector
 
         private byte[] ReByte(byte[] SourceByte)
         {
-            byte[] Phoney = new byte[SourceByte.Length];
+            byte[] reversed = new byte[SourceByte.Length];
             if (SourceByte != null && SourceByte.Length > 0)
             {
                 int j = SourceByte.Length - 1;
                 for (int i = 0; i < SourceByte.Length; i++)
                 {
-                    Phoney[i] = SourceByte[j];
+                    reversed[i] = SourceByte[j];
                     j--;
                 }
             }
 
-            return Phoney;
+            return reversed;
         }
 
         #endregion

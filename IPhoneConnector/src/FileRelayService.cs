@@ -113,13 +113,13 @@ namespace IPhoneConnector
             string xmlMessage = PListReadWrite.writeXml(dic);
             if (SendXMLReques(xmlMessage))
             {
-                byte[] replay = ReadXMLReply();
-                if (replay != null)
+                byte[] reply = ReadXMLReply();
+                if (reply != null)
                 {
                     object o = null;
                     try
                     {
-                        o = PListReadWrite.readPlist(replay);
+                        o = PListReadWrite.readPlist(reply);
                     }
                     catch
                     {
@@ -142,19 +142,19 @@ namespace IPhoneConnector
                         {
                             try
                             {
-                                byte[] xmlLenByte = new byte[124288];
+                                byte[] buffer = new byte[124288];
                                 while (true)
                                 {
-                                    int flag = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
-                                        socket_fd, xmlLenByte, xmlLenByte.Length
+                                    int received = AppleMobileDeviceAPI.AMDServiceConnectionReceive(
+                                        socket_fd, buffer, buffer.Length
                                     );
 
-                                    if (flag <= 0)
+                                    if (received <= 0)
                                     {
                                         break;
                                     }
 
-                                    fileStream.Write(xmlLenByte, 0, flag);
+                                    fileStream.Write(buffer, 0, received);
                                 }
                             }
                             catch (Exception ex)
@@ -287,17 +287,17 @@ namespace IPhoneConnector
 
         private byte[] ReByte(byte[] SourceByte)
         {
-            byte[] b = new byte[SourceByte.Length];
+            byte[] reversed = new byte[SourceByte.Length];
             if (SourceByte != null && SourceByte.Length > 0)
             {
                 int n = SourceByte.Length - 1;
                 for (int i = 0; i < SourceByte.Length; i++)
                 {
-                    b[i] = SourceByte[n];
+                    reversed[i] = SourceByte[n];
                     n--;
                 }
             }
-            return b;
+            return reversed;
         }
     }
 }

@@ -655,19 +655,19 @@ namespace IPhoneConnector
 
         private byte[] ReByte(byte[] SourceByte)
         {
-            byte[] b = new byte[SourceByte.Length];
+            byte[] reversed = new byte[SourceByte.Length];
 
             if ((SourceByte != null) && (SourceByte.Length > 0))
             {
                 int n = SourceByte.Length - 1;
                 for (int i = 0; i < SourceByte.Length; i++)
                 {
-                    b[i] = SourceByte[n];
+                    reversed[i] = SourceByte[n];
                     n--;
                 }
             }
 
-            return b;
+            return reversed;
         }
 
         #endregion
