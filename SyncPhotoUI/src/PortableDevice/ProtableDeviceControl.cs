@@ -17,7 +17,7 @@ namespace SyncPhotoUI.PortableDevice
         /// The WIA device manager COM object, created once per instance and reused by every
         /// refresh.
         /// </summary>
-        private WIA.DeviceManager _device = null;
+        private WIA.DeviceManager _deviceManager = null;
 
         private bool _isSystemXP = false;
         public bool IsSystemXP
@@ -35,7 +35,7 @@ namespace SyncPhotoUI.PortableDevice
 
         public ProtableDeviceControl()
         {
-            _device = new WIA.DeviceManagerClass();
+            _deviceManager = new WIA.DeviceManagerClass();
             if (DeviceModelList == null)
             {
                 DeviceModelList = new List<DeviceInfoModel>();
@@ -57,10 +57,10 @@ namespace SyncPhotoUI.PortableDevice
                     this.DeviceModelList.Clear();
                 }
 
-                if (_device.DeviceInfos != null && _device.DeviceInfos.Count > 0)
+                if (_deviceManager.DeviceInfos != null && _deviceManager.DeviceInfos.Count > 0)
                 {
 
-                    foreach (DeviceInfo item in _device.DeviceInfos)
+                    foreach (DeviceInfo item in _deviceManager.DeviceInfos)
                     {
                         string manufacturer = GetDeviceDescription(item.Properties);
 
@@ -106,15 +106,15 @@ namespace SyncPhotoUI.PortableDevice
         /// </summary>
         private bool CheckDeviceIsApple(string manufacturer)
         {
-            bool _isApple = false;
+            bool isApple = false;
             if (!string.IsNullOrEmpty(manufacturer))
             {
                 if (manufacturer.ToLower().Contains("apple"))
                 {
-                    _isApple = true;
+                    isApple = true;
                 }
             }
-            return _isApple;
+            return isApple;
         }
     }
 
