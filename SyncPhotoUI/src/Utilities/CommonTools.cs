@@ -445,13 +445,13 @@ namespace SyncPhotoUI.Utilities
                     IsSearch = ImportOption_View.IsSearch;
                     IsCreateAlbum = ImportOption_View.IsCreateAlbum;
                     // 通过指定文件夹的方式导入图片
-                    FolderBrowserDialog Is_BrowserFloderDailog = new FolderBrowserDialog();
+                    FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
 
-                    DialogResult tempresult = Is_BrowserFloderDailog.ShowDialog();
+                    DialogResult tempresult = folderBrowserDialog.ShowDialog();
                     if (tempresult == System.Windows.Forms.DialogResult.OK)
                     {
 
-                        string tempFloderPath = Is_BrowserFloderDailog.SelectedPath;
+                        string tempFloderPath = folderBrowserDialog.SelectedPath;
 
                         NewAlbumName = "";
                         NewAlbumName = Path.GetFileName(tempFloderPath);
