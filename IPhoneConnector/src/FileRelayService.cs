@@ -182,7 +182,7 @@ namespace IPhoneConnector
 
         protected bool SendXMLReques(string message)
         {
-            bool bFlag = false;
+            bool sent = false;
             lock (sendReques)
             {
                 byte[] XMLbyte = System.Text.Encoding.UTF8.GetBytes(message);
@@ -197,19 +197,19 @@ namespace IPhoneConnector
                             socket_fd, XMLbyte, XMLbyte.Length
                         ) == xmlLen)
                     {
-                        bFlag = true;
+                        sent = true;
                     }
                     else
                     {
-                        bFlag = false;
+                        sent = false;
                     }
                 }
                 else
                 {
-                    bFlag = false;
+                    sent = false;
                 }
             }
-            return bFlag;
+            return sent;
         }
 
         protected byte[] ReadXMLReply()

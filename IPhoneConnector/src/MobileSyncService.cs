@@ -265,8 +265,8 @@ namespace IPhoneConnector
             sendMessage.Add("SDMessageAcknowledgeChangesFromDevice");
             sendMessage.Add(domainName);
             querySyncMessage = PListReadWrite.writeXml(sendMessage);
-            bool bFlag = false;
-            while (!bFlag)
+            bool noMoreChanges = false;
+            while (!noMoreChanges)
             {
                 replyMessage = SendMessageGetReply(querySyncMessage, true);
                 if (replyMessage != null)
@@ -277,7 +277,7 @@ namespace IPhoneConnector
                         {
                             if (!(bool) o)
                             {
-                                bFlag = true;
+                                noMoreChanges = true;
                             }
                         }
                     }
@@ -341,8 +341,8 @@ namespace IPhoneConnector
             sendMessage.Add("SDMessageAcknowledgeChangesFromDevice");
             sendMessage.Add(domainName);
             querySyncMessage = PListReadWrite.writeXml(sendMessage);
-            bool bFlag = false;
-            while (!bFlag)
+            bool noMoreChanges = false;
+            while (!noMoreChanges)
             {
                 replyMessage = SendMessageGetReply(querySyncMessage, true);
                 if (replyMessage != null)
@@ -353,7 +353,7 @@ namespace IPhoneConnector
                         {
                             if (!(bool) o)
                             {
-                                bFlag = true;
+                                noMoreChanges = true;
                             }
                         }
                     }
@@ -413,8 +413,8 @@ namespace IPhoneConnector
             sendMessage.Add("SDMessageAcknowledgeChangesFromDevice");
             sendMessage.Add(domainName);
             querySyncMessage = PListReadWrite.writeXml(sendMessage);
-            bool bFlag = false;
-            while (!bFlag)
+            bool noMoreChanges = false;
+            while (!noMoreChanges)
             {
                 replyMessage = SendMessageGetReply(querySyncMessage, true);
                 if (replyMessage != null)
@@ -425,7 +425,7 @@ namespace IPhoneConnector
                         {
                             if (!(bool) o)
                             {
-                                bFlag = true;
+                                noMoreChanges = true;
                             }
                         }
                     }
@@ -521,7 +521,7 @@ namespace IPhoneConnector
 
         protected bool SendXMLReques(string message)
         {
-            bool bFlag = false;
+            bool sent = false;
             byte[] XMLbyte = System.Text.Encoding.UTF8.GetBytes(message);
             int xmlLen = XMLbyte.Length;
             byte[] bytes = BitConverter.GetBytes(xmlLen);
@@ -539,19 +539,19 @@ namespace IPhoneConnector
                 if (AppleMobileDeviceAPI.AMDServiceConnectionSend(socket_fd, XMLbyte, XMLbyte.Length)
                     == xmlLen)
                 {
-                    bFlag = true;
+                    sent = true;
                 }
                 else
                 {
-                    bFlag = false;
+                    sent = false;
                 }
             }
             else
             {
-                bFlag = false;
+                sent = false;
             }
 
-            return bFlag;
+            return sent;
         }
 
         protected byte[] ReadXMLReply()
