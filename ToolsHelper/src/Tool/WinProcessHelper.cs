@@ -48,7 +48,7 @@ namespace ToolsHelper.Tool
             {
                 // Case-insensitive, and ProcessName has no ".exe", so pass "ath", not "ath.exe".
                 // Every match is killed.
-                if (p.ProcessName.ToString().ToLower() == processname.ToLower())
+                if (p.ProcessName.ToLower() == processname.ToLower())
                 {
                     p.Kill();
                 }
@@ -62,18 +62,18 @@ namespace ToolsHelper.Tool
         public static List<ProcessEntry> GetUsedProcess()
         {
             List<ProcessEntry> processlist = new List<ProcessEntry>();
-            System.Diagnostics.Process[] p = Process.GetProcessesByName("ATH");
+            Process[] athProcesses = Process.GetProcessesByName("ATH");
             // An ATH process whose parent cannot be found is killed. Otherwise its parent is
             // listed, unless that parent is this process. A process that exits mid-loop makes the
             // inner call throw, and that exception is not caught here.
-            if (p.Count() > 0)
+            if (athProcesses.Count() > 0)
             {
-                foreach (Process pr in p)
+                foreach (Process athProcess in athProcesses)
                 {
-                    bool? res = GetUsedProcess(pr.Id, ref processlist);
-                    if (res != true && res != null)
+                    bool? parentFound = GetUsedProcess(athProcess.Id, ref processlist);
+                    if (parentFound != true && parentFound != null)
                     {
-                        pr.Kill();
+                        athProcess.Kill();
                     }
                 }
             }
@@ -94,14 +94,14 @@ namespace ToolsHelper.Tool
             {
                 using (ManagementObjectCollection moc = mos.Get())
                 {
-                    string str = "";
+                    string childName;
                     foreach (ManagementObject mo in moc)
                     {
                         childprocessPid = Convert.ToInt32(mo["ProcessId"]);//子进程的ProcessId,你要杀死子进程的话用这个
-                        str = mo["Name"].ToString().ToLower();//获取进程名称
+                        childName = mo["Name"].ToString().ToLower();//获取进程名称
                         // Contains on the lowercased name, so any name ending in these strings
                         // also matches.
-                        if (str.Contains("imobieupdate.exe") || str.Contains("ath.exe"))
+                        if (childName.Contains("imobieupdate.exe") || childName.Contains("ath.exe"))
                         {
                             KillProc(childprocessPid);
                         }
@@ -123,8 +123,7 @@ namespace ToolsHelper.Tool
             // True when the parent process is still running, including when it is this process.
             // False when it is gone.
             bool? returnval = false;
-            int myparentpid = processid;
-            string Query = string.Format("SELECT ParentProcessId " + "FROM Win32_Process " + "WHERE ProcessId = {0}", myparentpid);
+            string Query = string.Format("SELECT ParentProcessId " + "FROM Win32_Process " + "WHERE ProcessId = {0}", processid);
             //此处可能会抛出进程不存在的异常，请try catch
             uint ParentProcessId;
             using (ManagementObjectSearcher search = new ManagementObjectSearcher("root\\CIMV2", Query))
@@ -155,11 +154,11 @@ namespace ToolsHelper.Tool
             // caller keeps that child.
             if (returnval == true && parentProc.Id != Process.GetCurrentProcess().Id)
             {
-                var pro = new ProcessEntry();
+                var parentEntry = new ProcessEntry();
                 // ProcessName lacks the extension, so ".exe" is added.
-                pro.Processname = parentProc.ProcessName + ".exe";
-                pro.Pid = Convert.ToInt32(parentProc.Id);
-                processlist.Add(pro);
+                parentEntry.Processname = parentProc.ProcessName + ".exe";
+                parentEntry.Pid = parentProc.Id;
+                processlist.Add(parentEntry);
             }
 
             return returnval;
