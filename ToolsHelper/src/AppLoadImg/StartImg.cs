@@ -27,39 +27,39 @@ namespace ToolsHelper.AppLoadImg
         /// <returns>绝对路径</returns>
         public string GetLoadImg(LoadImg LoadName)
         {
-            AppNameEnum AppType = SoftwareInfo.getInstence().ProgramBaseInfo.AppName;
+            AppNameEnum AppName = SoftwareInfo.getInstence().ProgramBaseInfo.AppName;
             if (LoadImg.StartImg == LoadName)
             {
-                return GetStartImg(AppType);
+                return GetStartImg(AppName);
             }
             else if (LoadImg.IconImg == LoadName)
             {
-                return GetPageIcon(AppType);
+                return GetPageIcon(AppName);
             }
             else
             {
-                return GetWinIcon(AppType);
+                return GetWinIcon(AppName);
             }
         }
 
         #region 获取启动相对路径
-        private string GetStartImg(AppNameEnum AppType)
+        private string GetStartImg(AppNameEnum AppName)
         {
             string _SourceStartPath = "Resource/loading/StartImg/{0}";
             string _StartImgPath = "";
-            if (AppNameEnum.AnyTrans == AppType || AppNameEnum.AnyTrans_GOTD == AppType)
+            if (AppNameEnum.AnyTrans == AppName || AppNameEnum.AnyTrans_GOTD == AppName)
             {
                 _StartImgPath = string.Format(_SourceStartPath, "AnyTrans.png");
             }
-            else if (AppNameEnum.PhoneBrowse == AppType)
+            else if (AppNameEnum.PhoneBrowse == AppName)
             {
                 _StartImgPath = string.Format(_SourceStartPath, "PhoneBrowse.png");
             }
-            else if (AppNameEnum.PhoneTrans == AppType)
+            else if (AppNameEnum.PhoneTrans == AppName)
             {
                 _StartImgPath = string.Format(_SourceStartPath, "PhoneTrans.png");
             }
-            else if (AppNameEnum.PodTrans == AppType)
+            else if (AppNameEnum.PodTrans == AppName)
             {
                 _StartImgPath = string.Format(_SourceStartPath, "PodTrans.png");
             }
@@ -70,44 +70,42 @@ namespace ToolsHelper.AppLoadImg
             return _StartImgPath;
         }
 
-        private string GetPageIcon(AppNameEnum AppType)
+        private string GetPageIcon(AppNameEnum AppName)
         {
-            string _SourceStartPath = "pack://application:,,,/Resource/loading/IconImg/{0}";
-            string _StartImgPath = GetImagePath(AppType, _SourceStartPath);
-            return _StartImgPath;
+            string _SourceIconPath = "pack://application:,,,/Resource/loading/IconImg/{0}";
+            return GetImagePath(AppName, _SourceIconPath);
         }
 
-        private string GetWinIcon(AppNameEnum AppType)
+        private string GetWinIcon(AppNameEnum AppName)
         {
-            string _SourceStartPath = "pack://application:,,,/Resource/FrameImg/WinIcon/{0}";
-            string _StartImgPath = GetImagePath(AppType, _SourceStartPath);
-            return _StartImgPath;
+            string _SourceIconPath = "pack://application:,,,/Resource/FrameImg/WinIcon/{0}";
+            return GetImagePath(AppName, _SourceIconPath);
         }
 
-        private static string GetImagePath(AppNameEnum AppType, string SourceIconPath)
+        private static string GetImagePath(AppNameEnum AppName, string SourceIconPath)
         {
-            string _StartImgPath = "";
-            if (AppNameEnum.AnyTrans == AppType || AppNameEnum.AnyTrans_GOTD == AppType)
+            string _IconPath = "";
+            if (AppNameEnum.AnyTrans == AppName || AppNameEnum.AnyTrans_GOTD == AppName)
             {
-                _StartImgPath = string.Format(SourceIconPath, "AnyTrans.png");
+                _IconPath = string.Format(SourceIconPath, "AnyTrans.png");
             }
-            else if (AppNameEnum.PhoneBrowse == AppType)
+            else if (AppNameEnum.PhoneBrowse == AppName)
             {
-                _StartImgPath = string.Format(SourceIconPath, "PhoneBrowse.png");
+                _IconPath = string.Format(SourceIconPath, "PhoneBrowse.png");
             }
-            else if (AppNameEnum.PhoneTrans == AppType)
+            else if (AppNameEnum.PhoneTrans == AppName)
             {
-                _StartImgPath = string.Format(SourceIconPath, "PhoneTrans.png");
+                _IconPath = string.Format(SourceIconPath, "PhoneTrans.png");
             }
-            else if (AppNameEnum.PodTrans == AppType)
+            else if (AppNameEnum.PodTrans == AppName)
             {
-                _StartImgPath = string.Format(SourceIconPath, "PodTrans.png");
+                _IconPath = string.Format(SourceIconPath, "PodTrans.png");
             }
             else
             {
-                _StartImgPath = string.Format(SourceIconPath, "PodTrans_pro.png");
+                _IconPath = string.Format(SourceIconPath, "PodTrans_pro.png");
             }
-            return _StartImgPath;
+            return _IconPath;
         }
         #endregion
     }
