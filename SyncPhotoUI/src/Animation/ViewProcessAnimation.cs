@@ -102,9 +102,9 @@ namespace SyncPhotoUI.Animation
                 // The name is registered only so that Begin can resolve its target. It is removed
                 // straight after, because registering a name that is already registered throws.
                 ShowBorder.RegisterName("HidePanel", ShowBorder);
-                DoubleAnimation f_animation = new DoubleAnimation(ShowBorder.Opacity, 0, new Duration(TimeSpan.FromSeconds(1)));
-                Storyboard.SetTargetName(f_animation, "HidePanel");
-                Storyboard.SetTargetProperty(f_animation, new PropertyPath(Border.OpacityProperty));
+                DoubleAnimation fadeOutAnimation = new DoubleAnimation(ShowBorder.Opacity, 0, new Duration(TimeSpan.FromSeconds(1)));
+                Storyboard.SetTargetName(fadeOutAnimation, "HidePanel");
+                Storyboard.SetTargetProperty(fadeOutAnimation, new PropertyPath(Border.OpacityProperty));
                 // The previous fade-out is stopped on the view it was begun on before it is replaced,
                 // so two fade-outs never drive the same opacity and its completion never fires. That
                 // view is collapsed as its completion would have done, unless it takes part again.
@@ -115,7 +115,7 @@ namespace SyncPhotoUI.Animation
                     f_storyboard = null;
                 }
                 f_storyboard = new Storyboard();
-                f_storyboard .Children.Add(f_animation);
+                f_storyboard .Children.Add(fadeOutAnimation);
 
                 f_storyboard.Completed+=new EventHandler(FadeAnimation_Completed);
                 // Passing true makes the storyboard controllable, which the Pause and Remove calls
@@ -126,17 +126,17 @@ namespace SyncPhotoUI.Animation
                 // The background image fades 0 to 1 while the old view fades out.
                 // AnimationOpacityTick fades it back 1 to 0.
                 _mainwindow.BgImage.RegisterName("Images", _mainwindow.BgImage);
-                DoubleAnimation fs_animation = new DoubleAnimation(0, 1, new Duration(TimeSpan.FromSeconds(0.8)));
-                Storyboard.SetTargetName(fs_animation, "Images");
-                Storyboard.SetTargetProperty(fs_animation, new PropertyPath(Image.OpacityProperty));
-                Storyboard fs_story = new Storyboard()
+                DoubleAnimation backgroundAnimation = new DoubleAnimation(0, 1, new Duration(TimeSpan.FromSeconds(0.8)));
+                Storyboard.SetTargetName(backgroundAnimation, "Images");
+                Storyboard.SetTargetProperty(backgroundAnimation, new PropertyPath(Image.OpacityProperty));
+                Storyboard backgroundStoryboard = new Storyboard()
                 {
                     Children=
                     {
-                       fs_animation
+                       backgroundAnimation
                     }
                 };
-                fs_story.Begin(_mainwindow.BgImage, true);
+                backgroundStoryboard.Begin(_mainwindow.BgImage, true);
                 _mainwindow.BgImage.UnregisterName("Images");
             }
         }
@@ -150,8 +150,8 @@ namespace SyncPhotoUI.Animation
             f_storyboard = new Storyboard();
             // The follow-up runs only when the clock group sending the event is in the Stopped
             // state.
-            ClockGroup animalClock = sender as ClockGroup;
-            if (animalClock.CurrentState==ClockState.Stopped)
+            ClockGroup clock = sender as ClockGroup;
+            if (clock.CurrentState==ClockState.Stopped)
             {
                 f_storyboard = null;
                 GC.Collect();
@@ -179,11 +179,11 @@ namespace SyncPhotoUI.Animation
                 SoonShowBorder.Visibility = Visibility.Visible;
 
                 SoonShowBorder.RegisterName("ShowPhotoPanel", SoonShowBorder);
-                DoubleAnimation s_animation = new DoubleAnimation(0, 1, new Duration(TimeSpan.FromSeconds(1)));
-                Storyboard.SetTargetName(s_animation, "ShowPhotoPanel");
-                Storyboard.SetTargetProperty(s_animation, new PropertyPath(Border.OpacityProperty));
+                DoubleAnimation fadeInAnimation = new DoubleAnimation(0, 1, new Duration(TimeSpan.FromSeconds(1)));
+                Storyboard.SetTargetName(fadeInAnimation, "ShowPhotoPanel");
+                Storyboard.SetTargetProperty(fadeInAnimation, new PropertyPath(Border.OpacityProperty));
                 fs_storyboard = new Storyboard();
-                fs_storyboard.Children.Add(s_animation);
+                fs_storyboard.Children.Add(fadeInAnimation);
                 fs_storyboard.Completed += new EventHandler(FadeShowAnimation_Completed);
                 fs_storyboard.Begin(SoonShowBorder, true);
                 SoonShowBorder.UnregisterName("ShowPhotoPanel");
@@ -205,11 +205,11 @@ namespace SyncPhotoUI.Animation
                 SoonShowBorder.Visibility = Visibility.Visible;
 
                 SoonShowBorder.RegisterName("ShowPanel", SoonShowBorder);
-                DoubleAnimation s_animation = new DoubleAnimation(0, 1, new Duration(TimeSpan.FromSeconds(1)));
-                Storyboard.SetTargetName(s_animation, "ShowPanel");
-                Storyboard.SetTargetProperty(s_animation, new PropertyPath(Border.OpacityProperty));
+                DoubleAnimation fadeInAnimation = new DoubleAnimation(0, 1, new Duration(TimeSpan.FromSeconds(1)));
+                Storyboard.SetTargetName(fadeInAnimation, "ShowPanel");
+                Storyboard.SetTargetProperty(fadeInAnimation, new PropertyPath(Border.OpacityProperty));
                 fs_storyboard = new Storyboard();
-                fs_storyboard.Children.Add(s_animation);
+                fs_storyboard.Children.Add(fadeInAnimation);
                 fs_storyboard.Completed += new EventHandler(FadeShowAnimation_Completed);
                 fs_storyboard.Begin(SoonShowBorder, true);
                 SoonShowBorder.UnregisterName("ShowPanel");
@@ -220,17 +220,17 @@ namespace SyncPhotoUI.Animation
                 OnceAgainOpen();
             }
             _mainwindow.BgImage.RegisterName("Images", _mainwindow.BgImage);
-            DoubleAnimation fs_animation = new DoubleAnimation(1, 0, new Duration(TimeSpan.FromSeconds(0.8)));
-            Storyboard.SetTargetName(fs_animation, "Images");
-            Storyboard.SetTargetProperty(fs_animation, new PropertyPath(Image.OpacityProperty));
-            Storyboard fs_story = new Storyboard()
+            DoubleAnimation backgroundAnimation = new DoubleAnimation(1, 0, new Duration(TimeSpan.FromSeconds(0.8)));
+            Storyboard.SetTargetName(backgroundAnimation, "Images");
+            Storyboard.SetTargetProperty(backgroundAnimation, new PropertyPath(Image.OpacityProperty));
+            Storyboard backgroundStoryboard = new Storyboard()
             {
                 Children =
                 {
-                   fs_animation
+                   backgroundAnimation
                 }
             };
-            fs_story.Begin(_mainwindow.BgImage, true);
+            backgroundStoryboard.Begin(_mainwindow.BgImage, true);
             _mainwindow.BgImage.UnregisterName("Images");
             if (AnimationCompleteEvent != null)
             {
@@ -245,8 +245,8 @@ namespace SyncPhotoUI.Animation
             fs_storyboard.Pause(SoonShowBorder);
             fs_storyboard.Remove(SoonShowBorder);
             fs_storyboard = new Storyboard();
-            ClockGroup animalClock = sender as ClockGroup;
-            if (animalClock.CurrentState == ClockState.Stopped)
+            ClockGroup clock = sender as ClockGroup;
+            if (clock.CurrentState == ClockState.Stopped)
             {
                 fs_storyboard = null;
                 GC.Collect();
@@ -291,24 +291,24 @@ namespace SyncPhotoUI.Animation
             Storyboard.SetTargetProperty(opacityAnimation, new PropertyPath(Image.OpacityProperty));
             //将当前展示的视图的其实坐标设为初始坐标（x，y代表其中心坐标系，方便缩放动画）
             ShowBorder.RegisterName("HidePanel", ShowBorder);
-            Thickness hp_t = ShowBorder.Margin;
+            Thickness hideStartMargin = ShowBorder.Margin;
             // The outgoing view's margin grows to half its size while its opacity drops to 0.5
             // over 0.9 s. For example, 800x600 ends at margin (400, 300, 0, 0).
-            Thickness h_t = new Thickness(ShowBorder.ActualWidth/2,ShowBorder.ActualHeight/2,0,0);
-            ThicknessAnimation g_animation = new ThicknessAnimation(hp_t, h_t, new Duration(TimeSpan.FromSeconds(0.9)));
-            Storyboard.SetTargetName(g_animation, "HidePanel");
-            Storyboard.SetTargetProperty(g_animation, new PropertyPath(FrameworkElement.MarginProperty));
+            Thickness hideEndMargin = new Thickness(ShowBorder.ActualWidth/2,ShowBorder.ActualHeight/2,0,0);
+            ThicknessAnimation hideMarginAnimation = new ThicknessAnimation(hideStartMargin, hideEndMargin, new Duration(TimeSpan.FromSeconds(0.9)));
+            Storyboard.SetTargetName(hideMarginAnimation, "HidePanel");
+            Storyboard.SetTargetProperty(hideMarginAnimation, new PropertyPath(FrameworkElement.MarginProperty));
 
             ShowBorder.RegisterName("OpacityPanel", ShowBorder);
-            DoubleAnimation q_animation = new DoubleAnimation(ShowBorder.Opacity,0.5 , new Duration(TimeSpan.FromSeconds(0.9)));
-            Storyboard.SetTargetName(q_animation, "OpacityPanel");
-            Storyboard.SetTargetProperty(q_animation, new PropertyPath(Image.OpacityProperty));
+            DoubleAnimation hideOpacityAnimation = new DoubleAnimation(ShowBorder.Opacity,0.5 , new Duration(TimeSpan.FromSeconds(0.9)));
+            Storyboard.SetTargetName(hideOpacityAnimation, "OpacityPanel");
+            Storyboard.SetTargetProperty(hideOpacityAnimation, new PropertyPath(Image.OpacityProperty));
 
             s_storyboard = new Storyboard();
             s_storyboard.Children.Add(thickAnimation);
             s_storyboard.Children.Add(opacityAnimation);
-            s_storyboard.Children.Add(g_animation);
-            s_storyboard.Children.Add(q_animation);
+            s_storyboard.Children.Add(hideMarginAnimation);
+            s_storyboard.Children.Add(hideOpacityAnimation);
             s_storyboard.Completed += new EventHandler(sliderAnimation_Completed);
             // All four animations run in one storyboard begun on the incoming view. The names are
             // removed afterwards so the next call can register them again.
@@ -332,8 +332,8 @@ namespace SyncPhotoUI.Animation
             s_storyboard.Pause(SoonShowBorder);
             s_storyboard.Remove(SoonShowBorder);
             s_storyboard = new Storyboard();
-            ClockGroup animalClock = sender as ClockGroup;
-            if (animalClock.CurrentState == ClockState.Stopped)
+            ClockGroup clock = sender as ClockGroup;
+            if (clock.CurrentState == ClockState.Stopped)
             {             
                 SoonShowBorder.Visibility = Visibility.Visible;
                 SoonShowBorder.Opacity = 1;              
