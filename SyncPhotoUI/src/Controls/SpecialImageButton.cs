@@ -122,8 +122,8 @@ namespace SyncPhotoUI.Controls
             // property change.
             if (e.NewValue != null && !string.IsNullOrEmpty(e.NewValue.ToString()))
             {
-                var ImageSourceStr = Application.GetResourceStream(new Uri("pack://application:,,," + e.NewValue as string));
-                ImageSourceStr?.Stream.Dispose();
+                var stream = Application.GetResourceStream(new Uri("pack://application:,,," + e.NewValue as string));
+                stream?.Stream.Dispose();
             }
         }
 

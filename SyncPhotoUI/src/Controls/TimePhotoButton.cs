@@ -100,8 +100,8 @@ namespace SyncPhotoUI.Controls
             // Null or empty paths, including the default "", skip the resource lookup entirely.
             if (e.NewValue != null && !string.IsNullOrEmpty(e.NewValue.ToString()))
             {
-                var ImageSourceStr = Application.GetResourceStream(new Uri("pack://application:,,," + e.NewValue as string));
-                ImageSourceStr?.Stream.Dispose();
+                var stream = Application.GetResourceStream(new Uri("pack://application:,,," + e.NewValue as string));
+                stream?.Stream.Dispose();
             }
         }
 

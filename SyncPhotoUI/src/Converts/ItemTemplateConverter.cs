@@ -12,11 +12,9 @@ namespace SyncPhotoUI.Converts
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var obj = values[0] as FrameworkElement;
             var styleName= values[1] as string;
             if (styleName == null) return null;
-            var style = Application.Current.FindResource(styleName);
-            return style;
+            return Application.Current.FindResource(styleName);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

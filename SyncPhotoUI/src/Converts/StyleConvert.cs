@@ -13,11 +13,11 @@ namespace SyncPhotoUI.Converts
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var obj = values[0] as FrameworkElement;
+            var element = values[0] as FrameworkElement;
             var styleName= values[1] as string;
             if (string.IsNullOrEmpty(styleName))return null;
-            var style = (Style)obj.TryFindResource(styleName);
-            if(style==null) style = (Style) obj.TryFindResource("DefaultStyle");
+            var style = (Style)element.TryFindResource(styleName);
+            if(style==null) style = (Style) element.TryFindResource("DefaultStyle");
             return style;
         }
 

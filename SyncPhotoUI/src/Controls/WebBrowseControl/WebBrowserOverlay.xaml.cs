@@ -25,7 +25,7 @@ namespace SyncPhotoUI.Controls.WebBrowseControl
             Window owner = Window.GetWindow(placementTarget);
             Debug.Assert(owner != null);
             // Moving the owner re-places this window over the target.
-            owner.LocationChanged += (a, b) => OnSizeLocationChanged();
+            owner.LocationChanged += (sender, e) => OnSizeLocationChanged();
             // WPF refuses an Owner that has never been shown, so ownership waits until the owner
             // becomes visible.
             if (owner.IsVisible)
@@ -37,7 +37,7 @@ namespace SyncPhotoUI.Controls.WebBrowseControl
                 Hide();
             }
             else
-              owner.IsVisibleChanged += (a, b) =>
+              owner.IsVisibleChanged += (sender, e) =>
               {
                   if (owner.IsVisible)
                   {
@@ -71,9 +71,9 @@ namespace SyncPhotoUI.Controls.WebBrowseControl
                 // Offset of the target within the owner, in device-independent units.
                 Point loc = _placementTarget.TranslatePoint(new Point(), Owner);
                 // Width and height are held in a Point so the same DPI transform can scale them.
-                Point dim = new Point((double)_placementTarget.ActualWidth, (double)_placementTarget.ActualHeight);
+                Point dim = new Point(_placementTarget.ActualWidth, _placementTarget.ActualHeight);
                 HwndSource parentWindowSrc = (HwndSource)PresentationSource.FromVisual(Owner);
-                System.Windows.Media.CompositionTarget parentTarget = parentWindowSrc.CompositionTarget;
+                CompositionTarget parentTarget = parentWindowSrc.CompositionTarget;
 
                 // Converts to physical pixels. At 144 DPI, 100 units become 150 pixels.
                 loc = parentTarget.TransformToDevice.Transform(loc);
@@ -86,7 +86,7 @@ namespace SyncPhotoUI.Controls.WebBrowseControl
 
                 Win32.POINT Pdim = new Win32.POINT(dim);
                 Win32.MoveWindow(
-                  ((System.Windows.Interop.HwndSource)System.Windows.PresentationSource.FromVisual(this)).Handle,
+                  ((HwndSource)PresentationSource.FromVisual(this)).Handle,
                     Ploc.X, Ploc.Y, Pdim.X, Pdim.Y,
                   true);
                 this.Show();
