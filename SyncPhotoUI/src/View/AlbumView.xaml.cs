@@ -91,15 +91,13 @@ namespace SyncPhotoUI.View
         }
         private void AlbumListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ListView listView = sender as ListView;
             // The CheckBox binds to IsSelected, so the list's selection changes are copied onto
             // each item's flag.
             if (e.AddedItems != null && e.AddedItems.Count > 0)
             {
                 foreach (object item in e.AddedItems)
                 {
-                    object obj = item;
-                    AlbumInfoViewModel albumInfoViewModel = obj as AlbumInfoViewModel;
+                    AlbumInfoViewModel albumInfoViewModel = item as AlbumInfoViewModel;
                     if (albumInfoViewModel != null)
                     {
                         albumInfoViewModel.IsSelected = true;
@@ -110,8 +108,7 @@ namespace SyncPhotoUI.View
             {
                 foreach (object item in e.RemovedItems)
                 {
-                    object obj = item;
-                    AlbumInfoViewModel albumInfoViewModel = obj as AlbumInfoViewModel;
+                    AlbumInfoViewModel albumInfoViewModel = item as AlbumInfoViewModel;
                     if (albumInfoViewModel != null)
                     {
                         albumInfoViewModel.IsSelected = false;

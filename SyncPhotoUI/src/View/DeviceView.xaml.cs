@@ -66,9 +66,9 @@ namespace SyncPhotoUI.View
 
         private void ImageListView_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            object ori = e.OriginalSource;
+            object source = e.OriginalSource;
             //判断源事件触发的主体是否是Rectangle 
-            if (!(ori is Rectangle))
+            if (!(source is Rectangle))
             {
                 System.Collections.IList selectedItems = ImageItems.SelectedItems;
                 if (null != selectedItems && selectedItems.Count > 0)

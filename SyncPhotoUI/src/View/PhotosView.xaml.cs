@@ -490,10 +490,10 @@ namespace SyncPhotoUI.View
         {
             // Each completed slide-in gets its own timer. CloseTipsTick stops it on the first
             // tick, so the banner stays 5 s before sliding back up.
-            DispatcherTimer CuntTimer = new DispatcherTimer();
-            CuntTimer.Tick += new EventHandler(CloseTipsTick);
-            CuntTimer.Interval = TimeSpan.FromSeconds(5);
-            CuntTimer.Start();
+            DispatcherTimer timer = new DispatcherTimer();
+            timer.Tick += new EventHandler(CloseTipsTick);
+            timer.Interval = TimeSpan.FromSeconds(5);
+            timer.Start();
         }
 
         private void CloseTipsTick(object sender, EventArgs e)
@@ -595,7 +595,7 @@ namespace SyncPhotoUI.View
         /// <summary>
         /// 时间视图下的相册展开和收缩
         /// </summary>
-        private void PulldownTimePhoto(Button cb, PhotosViewModel photovm, int groupnum)
+        private void PulldownTimePhoto(Button button, PhotosViewModel photovm, int groupnum)
         {
             if (photovm.PhotoCollection != null && photovm.PhotoCollection.Count > 0)
             {
@@ -655,7 +655,6 @@ namespace SyncPhotoUI.View
 
         private void camenu_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem cb = sender as MenuItem;
             PhotosViewModel photovm = this.DataContext as PhotosViewModel;
             if (photovm != null)
             {
@@ -671,7 +670,6 @@ namespace SyncPhotoUI.View
 
         private void ucamenu_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem cb = sender as MenuItem;
             PhotosViewModel photovm = this.DataContext as PhotosViewModel;
             if (photovm != null)
             {
@@ -685,7 +683,6 @@ namespace SyncPhotoUI.View
 
         private void s_menu_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem cb = sender as MenuItem;
             PhotosViewModel photovm = this.DataContext as PhotosViewModel;
             if (photovm != null)
             {
@@ -695,7 +692,6 @@ namespace SyncPhotoUI.View
 
         private void h_menu_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem cb = sender as MenuItem;
             PhotosViewModel photovm = this.DataContext as PhotosViewModel;
             if (photovm != null)
             {
@@ -714,13 +710,13 @@ namespace SyncPhotoUI.View
         {
             // The sender here is a WrapPanel. Its Tag must convert to an int group number or
             // Convert.ToInt32 throws.
-            WrapPanel cb = sender as WrapPanel;
+            WrapPanel panel = sender as WrapPanel;
             PhotosViewModel photovm = this.DataContext as PhotosViewModel;
             if (photovm != null)
             {
-                if (cb.Tag != null)
+                if (panel.Tag != null)
                 {
-                    int groupnum = Convert.ToInt32(cb.Tag);
+                    int groupnum = Convert.ToInt32(panel.Tag);
                     if (photovm.PhotoCollection != null && photovm.PhotoCollection.Count > 0)
                     {
                         var CurrentGroupPhotos = from p in photovm.PhotoCollection
@@ -875,13 +871,11 @@ namespace SyncPhotoUI.View
 
         private void SelectListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ListView SelectedList = sender as ListView;
             if (e.AddedItems != null && e.AddedItems.Count > 0)
             {
                 foreach (object selected in e.AddedItems)
                 {
-                    object item = selected;
-                    PhotosInfoViewModel itemViewModel = item as PhotosInfoViewModel;
+                    PhotosInfoViewModel itemViewModel = selected as PhotosInfoViewModel;
                     if (itemViewModel != null)
                     {
                         // Items with a nonzero IsPhotoLineHeigth or IsPhotoLineWidth are forced
@@ -909,8 +903,7 @@ namespace SyncPhotoUI.View
             {
                 foreach (object selected in e.RemovedItems)
                 {
-                    object item = selected;
-                    PhotosInfoViewModel itemViewModel = item as PhotosInfoViewModel;
+                    PhotosInfoViewModel itemViewModel = selected as PhotosInfoViewModel;
 
                     if (itemViewModel != null)
                     {
