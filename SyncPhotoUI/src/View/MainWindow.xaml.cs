@@ -38,12 +38,12 @@ namespace SyncPhotoUI.View
             labTitle.Content = titleCaption;
 
             //为MainWindowViewModel属性赋值
-            MainWindowViewModel mainWindow = this.DataContext as MainWindowViewModel;
+            MainWindowViewModel mainWindowVM = this.DataContext as MainWindowViewModel;
 
-            if (mainWindow != null)
+            if (mainWindowVM != null)
             {
                 IntPtr windowPtr = new WindowInteropHelper(this).EnsureHandle();
-                mainWindow.WindowIntPtr = windowPtr;
+                mainWindowVM.WindowIntPtr = windowPtr;
             }
         }
         #region  一些事件
@@ -51,27 +51,27 @@ namespace SyncPhotoUI.View
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             IsLoadWindow = true;
-            MainWindowViewModel mainWindow = this.DataContext as MainWindowViewModel;
-            if (mainWindow != null)
+            MainWindowViewModel mainWindowVM = this.DataContext as MainWindowViewModel;
+            if (mainWindowVM != null)
             {
                 MainWindowManager.CreateInstence().PanelHeigth = DeviceOptionsBorder.ActualHeight;
-                mainWindow.NotConnectionVM.SetNotConnectionView(IndicatorRectangle);
+                mainWindowVM.NotConnectionVM.SetNotConnectionView(IndicatorRectangle);
                 JudgeOlderRegister();
                 if (IsInputError)
                 {
                     string messageField = LanguageResManager.GetResourceValue("Message_Ex_NeedInputPasscode");
-                    mainWindow.OpenFailMessageError(messageField);
+                    mainWindowVM.OpenFailMessageError(messageField);
                 }
-                if (mainWindow.IsFailedService)
+                if (mainWindowVM.IsFailedService)
                 {
-                    mainWindow.ShowServiceTips();
+                    mainWindowVM.ShowServiceTips();
                 }
-                if (mainWindow.PhotoDBDamage)
+                if (mainWindowVM.PhotoDBDamage)
                 {
-                    mainWindow.OpenNotDataBaseWindow();
+                    mainWindowVM.OpenNotDataBaseWindow();
                 }
 
-                mainWindow.AutoCheckUpdateInfo();
+                mainWindowVM.AutoCheckUpdateInfo();
             }
         }
 
@@ -152,7 +152,7 @@ namespace SyncPhotoUI.View
                 for (int i = 0; i < AllProcess.Length; i++)
                 {
                     curProcess = AllProcess[i];
-                    if (curProcess.ProcessName.ToString().ToLower() == "phototrans" || curProcess.ProcessName.ToString().ToLower() == "phototrans.vshost")
+                    if (curProcess.ProcessName.ToLower() == "phototrans" || curProcess.ProcessName.ToLower() == "phototrans.vshost")
                     {
                         curProcess.Kill();
                     }
@@ -267,12 +267,12 @@ namespace SyncPhotoUI.View
 
         private void menu_Email_Click(object sender, RoutedEventArgs e)
         {
-            MainWindowViewModel mainWindow = this.DataContext as MainWindowViewModel;
-            if (mainWindow != null)
+            MainWindowViewModel mainWindowVM = this.DataContext as MainWindowViewModel;
+            if (mainWindowVM != null)
             {
                 SendEmailWindow window = new SendEmailWindow();
                 IntPtr windowPtr = new WindowInteropHelper(window).EnsureHandle();
-                ViewModel.Window.SendEmailViewModel sendEmailVM = new ViewModel.Window.SendEmailViewModel(windowPtr, mainWindow, window.DevicePanel, window);
+                ViewModel.Window.SendEmailViewModel sendEmailVM = new ViewModel.Window.SendEmailViewModel(windowPtr, mainWindowVM, window.DevicePanel, window);
                 window.DataContext = sendEmailVM;
                 window.Owner = this;
                 window.ShowDialog();
@@ -284,10 +284,10 @@ namespace SyncPhotoUI.View
 
         private void menu_update_Click(object sender, RoutedEventArgs e)
         {
-            MainWindowViewModel mainWindow = this.DataContext as MainWindowViewModel;
-            if (mainWindow != null)
+            MainWindowViewModel mainWindowVM = this.DataContext as MainWindowViewModel;
+            if (mainWindowVM != null)
             {
-                mainWindow.ManualCheckUpdateInfo();
+                mainWindowVM.ManualCheckUpdateInfo();
             }
         }
 
