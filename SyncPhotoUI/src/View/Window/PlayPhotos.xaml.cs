@@ -117,8 +117,8 @@ namespace SyncPhotoUI.View.Window
                 this._playPhotos.Clear();
             }
             this.firstSource = null;
-            int filesize = 1024000;
-            CommonTools.SetWorkingSet(filesize);
+            int maxWorkingSet = 1024000;
+            CommonTools.SetWorkingSet(maxWorkingSet);
             this.Close();
         }
         #endregion      
@@ -202,8 +202,8 @@ namespace SyncPhotoUI.View.Window
             this.bv_storyboard.Pause(this.PerviewBorder);
             this.bv_storyboard.Remove(this.PerviewBorder);
             this.bv_storyboard = new Storyboard(); 
-            ClockGroup myclock = sender as System.Windows.Media.Animation.ClockGroup; 
-            if (myclock.CurrentState == ClockState.Stopped)
+            ClockGroup clock = sender as ClockGroup; 
+            if (clock.CurrentState == ClockState.Stopped)
             {      
                   //首次播放化动画后重置赋值
                 this.PerviewBorder.Width = workAreaWidth;
@@ -365,8 +365,8 @@ namespace SyncPhotoUI.View.Window
                     this.storyboard.Pause(this.perviewImg);
                     this.storyboard.Remove(this.perviewImg);
                     this.storyboard = new Storyboard();
-                    ClockGroup myclock = sender as System.Windows.Media.Animation.ClockGroup;
-                    if (myclock.CurrentState == ClockState.Stopped)
+                    ClockGroup clock = sender as ClockGroup;
+                    if (clock.CurrentState == ClockState.Stopped)
                     { 
                         this.perviewImg.Source = this._nextImage;
                         // Photos shorter than the screen height keep their own size; larger ones
@@ -443,19 +443,19 @@ namespace SyncPhotoUI.View.Window
                     // A new timer per cycle; ListenerTwoTick stops it on its first tick, making it
                     // a one-shot 2-second hold. Each photo takes about 0.6 s fade-in, 2 s hold, 1
                     // s fade-out.
-                    DispatcherTimer _dt = new DispatcherTimer();
-                    _dt.Tick += new EventHandler(this.ListenerTwoTick);
-                    _dt.Interval = TimeSpan.FromSeconds(2);
-                    _dt.Start();
+                    DispatcherTimer timer = new DispatcherTimer();
+                    timer.Tick += new EventHandler(this.ListenerTwoTick);
+                    timer.Interval = TimeSpan.FromSeconds(2);
+                    timer.Start();
                 }
             }
         }
 
         private void ListenerTwoTick(object sender, EventArgs e)
         {
-            DispatcherTimer _dt = sender as DispatcherTimer;
+            DispatcherTimer timer = sender as DispatcherTimer;
             // Stopped at once so each timer fires only once.
-            _dt.Stop(); 
+            timer.Stop(); 
             this.StartPlayAnimation();
         }
         #endregion
