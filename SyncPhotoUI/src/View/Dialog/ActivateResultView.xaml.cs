@@ -93,7 +93,7 @@ namespace SyncPhotoUI.View.Dialog
         //最小化按钮事件
         private void MinBtn_Click(object sender, RoutedEventArgs e)
         {
-            (Owner as System.Windows.Window).WindowState = WindowState.Minimized;
+            Owner.WindowState = WindowState.Minimized;
         }
 
         //标题栏被按下

@@ -264,13 +264,13 @@ namespace SyncPhotoUI.View.Dialog
         /// The first character is dropped and the rest is split on "/". A backslash path such as
         /// "\a\b" becomes "a\b/" and opens in one OpenSubKey("a\b") call.
         /// </summary>
-        private RegistryKey OpenRegistryPath(RegistryKey root, string s)
+        private RegistryKey OpenRegistryPath(RegistryKey root, string keyPath)
         {
-            s = s.Remove(0, 1) + "/";
-            while (s.IndexOf("/") != -1)
+            keyPath = keyPath.Remove(0, 1) + "/";
+            while (keyPath.IndexOf("/") != -1)
             {
-                root = root.OpenSubKey(s.Substring(0, s.IndexOf("/")));
-                s = s.Remove(0, s.IndexOf("/") + 1);
+                root = root.OpenSubKey(keyPath.Substring(0, keyPath.IndexOf("/")));
+                keyPath = keyPath.Remove(0, keyPath.IndexOf("/") + 1);
             }
 
             return root;

@@ -70,15 +70,15 @@ namespace SyncPhotoUI.View.Dialog
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            bool p = r_picture.IsChecked.Value;
-            bool f = r_folder.IsChecked.Value;
+            bool isPictures = r_picture.IsChecked.Value;
+            bool isFolder = r_folder.IsChecked.Value;
             // If both modes were checked, pictures wins. If neither were, OptionValue keeps
             // "images".
-            if (p)
+            if (isPictures)
             {
                 OptionValue = "images";
             }
-            else if (f)
+            else if (isFolder)
             {
                 OptionValue = "folder";
                 if (cbsearch.IsChecked.Value)
@@ -112,10 +112,10 @@ namespace SyncPhotoUI.View.Dialog
         /// </summary>
         private void r_Click(object sender, RoutedEventArgs e)
         {
-            CheckBox c = sender as CheckBox;
-            if (c.Name == "r_picture")
+            CheckBox checkBox = sender as CheckBox;
+            if (checkBox.Name == "r_picture")
             {
-                if (c.IsChecked.Value)
+                if (checkBox.IsChecked.Value)
                 {
                     r_folder.IsChecked = false;
                     cbsearch.IsEnabled = false;
@@ -133,7 +133,7 @@ namespace SyncPhotoUI.View.Dialog
             }
             else
             {
-                if (c.IsChecked.Value)
+                if (checkBox.IsChecked.Value)
                 {
                     r_picture.IsChecked = false;
                     cbsearch.IsEnabled = true;
