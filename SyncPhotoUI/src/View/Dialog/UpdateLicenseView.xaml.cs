@@ -92,12 +92,12 @@ namespace SyncPhotoUI.View.Dialog
             MainWindowManager mwm = MainWindowManager.CreateInstence();
             if (mwm != null)
             {
-                MainWindow mainWindow = mwm.MainWindowObject as MainWindow;
+                MainWindow mainWindow = mwm.MainWindowObject;
 
-                double tp = mainWindow.Top;
-                double hp = mainWindow.Left;
-                this.Left = ((mainWindow.ActualWidth) / 2) - (this.ActualWidth / 2) + hp;
-                this.Top = (mainWindow.ActualHeight) / 2 - (this.ActualHeight / 2) + tp;
+                double top = mainWindow.Top;
+                double left = mainWindow.Left;
+                this.Left = ((mainWindow.ActualWidth) / 2) - (this.ActualWidth / 2) + left;
+                this.Top = (mainWindow.ActualHeight) / 2 - (this.ActualHeight / 2) + top;
             }
 
         }

@@ -37,7 +37,7 @@ namespace SyncPhotoUI.View.Window
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             ToolsHelper.RegisterInfo.SoftwareInfo softInfo = SoftwareInfo.getInstence();
-            string deviceName = softInfo.ProductName;
+            string productName = softInfo.ProductName;
 
             this.btnDownLoad.Content = LanguageResManager.GetResourceValue("DownloadiTunesView_Button_DownloadiTunes");
             // This matches enum member names as strings. A renamed member falls to default and
@@ -46,22 +46,22 @@ namespace SyncPhotoUI.View.Window
             {
                 case "NeedUpdate":
                     string needUpdate = LanguageResManager.GetResourceValue("MSG_DowniTunes_NeedUpdate");
-                    this.txtTips.Text = string.Format(needUpdate, deviceName);
+                    this.txtTips.Text = string.Format(needUpdate, productName);
                     break;
                 case "UpgradeSoftWare":
                     string UpgradeSoftWare = LanguageResManager.GetResourceValue("MSG_DowniTunes_UpgradeSoftWare");
                     // This format string receives the product name twice.
-                    this.txtTips.Text = string.Format(UpgradeSoftWare, deviceName, deviceName);
+                    this.txtTips.Text = string.Format(UpgradeSoftWare, productName, productName);
                     this.btnDownLoad.Width = 75;
                     this.btnDownLoad.Content = "Ok";
                     break;
                 case "NoInstall":
                     string noInstall = LanguageResManager.GetResourceValue("MSG_DowniTunes_NoInstall");
-                    this.txtTips.Text = string.Format(noInstall, deviceName);
+                    this.txtTips.Text = string.Format(noInstall, productName);
                     break;
                 case "Phishing":
                     string phishingMsg = LanguageResManager.GetResourceValue("MSG_DowniTunes_Phishing");
-                    this.txtTips.Text = string.Format(phishingMsg, deviceName);
+                    this.txtTips.Text = string.Format(phishingMsg, productName);
                     break;
                 default:
                     break;
@@ -100,20 +100,20 @@ namespace SyncPhotoUI.View.Window
         {
             // Zero depth spreads the shadow evenly. The 8-pixel MainPanel margin leaves room for
             // it inside the transparent window.
-            System.Windows.Media.Effects.DropShadowEffect borderdarop = new System.Windows.Media.Effects.DropShadowEffect();
-            borderdarop.Color = Colors.Black;
-            borderdarop.BlurRadius = 5;
-            borderdarop.ShadowDepth = 0;
-            this.MainPanel.Effect = borderdarop;
+            System.Windows.Media.Effects.DropShadowEffect dropShadow = new System.Windows.Media.Effects.DropShadowEffect();
+            dropShadow.Color = Colors.Black;
+            dropShadow.BlurRadius = 5;
+            dropShadow.ShadowDepth = 0;
+            this.MainPanel.Effect = dropShadow;
         }
 
         private void Window_Activated(object sender, EventArgs e)
         {
-            System.Windows.Media.Effects.DropShadowEffect borderdarop = new System.Windows.Media.Effects.DropShadowEffect();
-            borderdarop.Color = Colors.Black;
-            borderdarop.BlurRadius = 8;
-            borderdarop.ShadowDepth = 0;
-            this.MainPanel.Effect = borderdarop;
+            System.Windows.Media.Effects.DropShadowEffect dropShadow = new System.Windows.Media.Effects.DropShadowEffect();
+            dropShadow.Color = Colors.Black;
+            dropShadow.BlurRadius = 8;
+            dropShadow.ShadowDepth = 0;
+            this.MainPanel.Effect = dropShadow;
         }
 
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
@@ -144,8 +144,8 @@ namespace SyncPhotoUI.View.Window
             
             // Only the vertical position is re-centred, in the working area. A height of 1040 with
             // the window at 180 puts Top at 430.
-            double top = System.Windows.Forms.SystemInformation.WorkingArea.Height;
-            this.Top = top / 2 - this.Height / 2;
+            double screenHeight = System.Windows.Forms.SystemInformation.WorkingArea.Height;
+            this.Top = screenHeight / 2 - this.Height / 2;
         }
     }
 }

@@ -114,17 +114,14 @@ namespace SyncPhotoUI.View.Window
             if (main != null)
             {
                 //¬?¬??∑V±?¬¬∑…¢¬?≤„•Æ≠???±Æ
-                System.Windows.Window window = main.MainWindowObject;
-                MainWindow wind = window as MainWindow;
-                // w holds the owner's Top and h holds its Left. They are added to the centring
-                // offsets below.
-                double w = wind.Top;
-                double h = wind.Left;
+                MainWindow mainWindow = main.MainWindowObject;
+                double top = mainWindow.Top;
+                double left = mainWindow.Left;
 
                 // This centres the dialog over the main window. An owner Left of 100, owner width
                 // of 800 and own width of 400 give 100 + 400 - 200 = 300.
-                this.Left = (wind.ActualWidth / 2) - (this.ActualWidth / 2) + h;
-                this.Top = (wind.ActualHeight / 2) - (this.ActualHeight / 2) + w;
+                this.Left = (mainWindow.ActualWidth / 2) - (this.ActualWidth / 2) + left;
+                this.Top = (mainWindow.ActualHeight / 2) - (this.ActualHeight / 2) + top;
             }
         }
 
