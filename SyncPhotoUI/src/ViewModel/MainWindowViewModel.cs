@@ -12,9 +12,7 @@ using SyncPhotoUI.View;
 using SyncPhotoUI.Command;
 using SyncPhotoUI.Animation;
 using SyncPhotoUI.Utilities;
-using SyncPhotoUI.ViewModel;
 using SyncPhotoUI.View.Window;
-using System.Windows.Input;
 using ImobiePodLib.Parsers.Photo;
 using SyncPhotoUI.ViewModel.Dialog;
 using SyncPhotoUI.View.Dialog;
@@ -31,7 +29,7 @@ namespace SyncPhotoUI.ViewModel
         #region DataMembers
 
         private CIPodConnect _conn = CIPodConnect.GetInstance();
-        private CIPodManager _maneger = CIPodManager.getInstence();
+        private CIPodManager _manager = CIPodManager.getInstence();
 
         /// <summary>
         /// Present window handle
@@ -73,7 +71,7 @@ namespace SyncPhotoUI.ViewModel
 
 
 
-        private System.Collections.Generic.List<PhotoAlbum> PhotoAlbumList = null;
+        private List<PhotoAlbum> PhotoAlbumList = null;
         /// <summary>
         /// IsLock guards view claiming and locker guards removals. Being separate locks, a
         /// finishing connection and a disconnect can run at the same time.
@@ -85,22 +83,22 @@ namespace SyncPhotoUI.ViewModel
         /// </summary>
         private string connstr = "";
 
-        private System.Windows.Visibility _notConnectionVisiblity;
-        public System.Windows.Visibility NotConnectionVisiblity
+        private Visibility _notConnectionVisiblity;
+        public Visibility NotConnectionVisiblity
         {
             get { return _notConnectionVisiblity; }
             set { _notConnectionVisiblity = value; OnPropertyChanged("NotConnectionVisiblity"); }
         }
 
-        private System.Windows.Visibility _devicesOptionVisiblity;
-        public System.Windows.Visibility DevicesOptionVisiblity
+        private Visibility _devicesOptionVisiblity;
+        public Visibility DevicesOptionVisiblity
         {
             get { return _devicesOptionVisiblity; }
             set { _devicesOptionVisiblity = value; OnPropertyChanged("DevicesOptionVisiblity"); }
         }
 
-        private System.Windows.Visibility _photosVisiblity;
-        public System.Windows.Visibility PhotosVisiblity
+        private Visibility _photosVisiblity;
+        public Visibility PhotosVisiblity
         {
             get { return _photosVisiblity; }
             set { _photosVisiblity = value; OnPropertyChanged("PhotosVisiblity"); }
@@ -143,8 +141,7 @@ namespace SyncPhotoUI.ViewModel
             // Each read returns a new RelayCommand that runs ManualCheckUpdateInfo.
             get
             {
-                Action<object> act = (o) => ManualCheckUpdateInfo();
-                return new RelayCommand(act);
+                return new RelayCommand(o => ManualCheckUpdateInfo());
             }
             set
             {
@@ -165,7 +162,7 @@ namespace SyncPhotoUI.ViewModel
         {
             _mainwindow = mainwindow;
             _splashVm = splashwindowvm;
-            this.NotConnectionVisiblity = System.Windows.Visibility.Collapsed;
+            this.NotConnectionVisiblity = Visibility.Collapsed;
             this.NotConnectionVM = new NotConnectionViewModel();
             MainWindowManager.CreateInstence().MainWindowVm = this;
         }
@@ -180,9 +177,9 @@ namespace SyncPhotoUI.ViewModel
         public void LoadConnectionView()
         {
             // The guard raises PropertyChanged only when the visibility actually changes.
-            if (this.NotConnectionVisiblity == System.Windows.Visibility.Collapsed)
+            if (this.NotConnectionVisiblity == Visibility.Collapsed)
             {
-                this.NotConnectionVisiblity = System.Windows.Visibility.Visible;
+                this.NotConnectionVisiblity = Visibility.Visible;
             }
 
         }
@@ -193,9 +190,9 @@ namespace SyncPhotoUI.ViewModel
         public void QuitConnectionView()
         {
 
-            if (this.NotConnectionVisiblity == System.Windows.Visibility.Visible)
+            if (this.NotConnectionVisiblity == Visibility.Visible)
             {
-                this.NotConnectionVisiblity = System.Windows.Visibility.Collapsed;
+                this.NotConnectionVisiblity = Visibility.Collapsed;
             }
         }
 
@@ -206,13 +203,13 @@ namespace SyncPhotoUI.ViewModel
         public void LoadDeviceView(ImobiePodLib.IPod ipod)
         {
             MainWindowManager.CreateInstence().CurrShowView = SliderToView.DeviceView;
-            DeviceView device_ = new DeviceView();
+            DeviceView deviceView = new DeviceView();
 
             // PhotoAlbumList holds the result of the last successful LoadPhotoData, or null if
             // none has completed.
-            DeviceViewModel deviceViewModel = new DeviceViewModel(ipod, PhotoAlbumList, this, device_);
-            this.DeviceOptionsVM = device_;
-            device_.DataContext = deviceViewModel;
+            DeviceViewModel deviceViewModel = new DeviceViewModel(ipod, PhotoAlbumList, this, deviceView);
+            this.DeviceOptionsVM = deviceView;
+            deviceView.DataContext = deviceViewModel;
 
 
 
@@ -234,18 +231,18 @@ namespace SyncPhotoUI.ViewModel
                 {
                         Application.Current.Dispatcher.Invoke(new Action(delegate()
                         {
-                            DownloadiTunesView downiTunes_ = new DownloadiTunesView(this.downiTunes);
+                            DownloadiTunesView downloadView = new DownloadiTunesView(this.downiTunes);
                             // If the main window is not active the dialog has no owner, so Topmost
                             // keeps it from opening behind other windows.
                             if (this._mainwindow != null && this._mainwindow.IsActive)
                             {
-                                downiTunes_.Owner = this._mainwindow;
+                                downloadView.Owner = this._mainwindow;
                             }
                             else
                             {
-                                downiTunes_.Topmost = true;
+                                downloadView.Topmost = true;
                             }
-                            downiTunes_.ShowDialog();
+                            downloadView.ShowDialog();
 
                         }));
                
@@ -501,7 +498,7 @@ namespace SyncPhotoUI.ViewModel
                             this.ClearValues();
                             System.Diagnostics.Debug.WriteLine("Slider To NotConnView");
                             this.NotConnectionVM.SetConnectionTipsTextContent(ConnectionState.Not);
-                            this.NotConnectionVisiblity = System.Windows.Visibility.Visible;
+                            this.NotConnectionVisiblity = Visibility.Visible;
                             ViewProcessAnimation viewProcessAnimation = ViewProcessAnimation.CreateInstence();
                             viewProcessAnimation.StartAnimation(AnimationType.fade, SliderToView.NotConnView);
                             this.PhotosFrameView = null;
@@ -544,8 +541,8 @@ namespace SyncPhotoUI.ViewModel
                         {
                             if (item is System.Windows.Window)
                             {
-                                System.Windows.Window current_ = item as System.Windows.Window;
-                                current_.Close();
+                                System.Windows.Window ownedWindow = item as System.Windows.Window;
+                                ownedWindow.Close();
                             }
 
                         }
@@ -610,7 +607,7 @@ namespace SyncPhotoUI.ViewModel
                                 // the main window is already up and only its tips and view change.
                                 // Collapsed means the splash is still up and HideSplashOpenDevice
                                 // has to swap it for the main window.
-                                if (this.NotConnectionVisiblity == System.Windows.Visibility.Visible)
+                                if (this.NotConnectionVisiblity == Visibility.Visible)
                                 {
                                     Application.Current.Dispatcher.Invoke(new Action(() => { this.NotConnectionVM.SetConnectionTipsTextContent(ConnectionState.LoadData); }));
                                     // The photo albums load on this callback thread rather than
@@ -826,7 +823,7 @@ namespace SyncPhotoUI.ViewModel
             // The message depends on whether iTunesMobileDevice.dll sits in the application
             // directory. Only the branch for a missing file formats in ProductName and, on a true
             // dialog result, opens FullPack_Url.
-            string itunesMobilePathDll = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "iTunesMobileDevice.dll");
+            string itunesMobilePathDll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "iTunesMobileDevice.dll");
 
             if (!File.Exists(itunesMobilePathDll))
             {
@@ -1119,7 +1116,7 @@ namespace SyncPhotoUI.ViewModel
         {
             // A new Thread is a foreground thread by default, so the process stays alive until
             // this check finishes.
-            System.Threading.Thread thread = new Thread(new ThreadStart(() =>
+            Thread thread = new Thread(new ThreadStart(() =>
                 {
                     CheckUpdateViewModel updateViewModel = new CheckUpdateViewModel();
                     updateViewModel.AutoGetSoftwareUpdateInfo(this);
