@@ -276,7 +276,7 @@ namespace SyncPhotoUI.ViewModel {
                                 Application.Current.Dispatcher.BeginInvoke((Action)(() =>
                                 {
                                     MessageView msgView = new MessageView(true);
-                                    msgView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
+                                    msgView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                                     string message = LanguageResManager.GetResourceValue("MSG_Loading");
                                     MessageViewModel viewModel = new MessageViewModel(message);
                                     viewModel.IsRefreshDate = true;

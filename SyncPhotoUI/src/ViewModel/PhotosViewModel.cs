@@ -1673,7 +1673,7 @@ namespace SyncPhotoUI.ViewModel
                     SyncProgressView progressView = new SyncProgressView();
                     SyncProgressViewModel progressViewModel = new SyncProgressViewModel(importSync, OperatingType.Import, _ipod.DeviceInfo.SerialNumber, progressView);
                     progressView.DataContext = progressViewModel;
-                    progressView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
+                    progressView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                     // ShowDialog blocks until the transfer dialog closes, so the refresh below
                     // starts only after the transfer.
                     progressView.ShowDialog();
@@ -1685,7 +1685,7 @@ namespace SyncPhotoUI.ViewModel
                     PhotoProgress photoImport = new PhotoImport(_ipod, importImagePath, _photoAlbum.AlbumItem);
                     ProgressViewModel progressViewModel = new ProgressViewModel(photoImport, OperatingType.Import, _ipod.DeviceInfo.SerialNumber, progressView);
                     progressView.DataContext = progressViewModel;
-                    progressView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
+                    progressView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                     progressView.ShowDialog();
                 }
                 // Marks the device for reload when the user goes Back.
@@ -1724,7 +1724,7 @@ namespace SyncPhotoUI.ViewModel
                             photoExport = new PhotoExport(_ipod, ExportPhotoList, ProgressType.SpecificInterval, exportFolderpath);
                             ProgressViewModel progressViewModel = new ProgressViewModel(photoExport, OperatingType.Export, _ipod.DeviceInfo.SerialNumber, progressView);
                             progressView.DataContext = progressViewModel;
-                            progressView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
+                            progressView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                             progressView.ShowDialog();
                             // Selections are cleared after the export dialog closes, whatever the
                             // outcome.
@@ -1842,7 +1842,7 @@ namespace SyncPhotoUI.ViewModel
                                     SyncWaitView progressView = new SyncWaitView();
                                     SyncWaitViewModel progressViewModel = new SyncWaitViewModel(importSync, OperatingType.Delete, _ipod.DeviceInfo.SerialNumber, progressView);
                                     progressView.DataContext = progressViewModel;
-                                    progressView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
+                                    progressView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                                     progressView.ShowDialog();
 
                                     KeyList.Clear();
@@ -1857,7 +1857,7 @@ namespace SyncPhotoUI.ViewModel
                                 // which removes the selected rows from the photo database. The
                                 // device is then refreshed.
                                 MessageView messageView = new MessageView();
-                                messageView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
+                                messageView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                                 string strMessage = LanguageResManager.GetResourceValue("MSG_DeletingDate");
                                 MessageViewModel messageviewmodel = new MessageViewModel(strMessage);
                                 messageviewmodel.IsRefreshDate = true;
@@ -1899,7 +1899,7 @@ namespace SyncPhotoUI.ViewModel
             else if (cameraControl.EnumResult == EnumDevice.Success)
             {
                 MessageView messageView = new MessageView();
-                messageView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
+                messageView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                 string strMessage = LanguageResManager.GetResourceValue("MSG_DeletingDate");
                 MessageViewModel messageviewmodel = new MessageViewModel(strMessage);
                 messageviewmodel.IsRefreshDate = true;
@@ -2207,7 +2207,7 @@ namespace SyncPhotoUI.ViewModel
                                     SelectAlbumView messageView = new SelectAlbumView();
                                     SelectAlbumViewModel messageviewmodel = new SelectAlbumViewModel(this._ipod, TempalbumList, messageView);
                                     messageView.DataContext = messageviewmodel;
-                                    messageView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
+                                    messageView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                                     messageView.ShowDialog();
                                     // A null SelectAlbumVm means no album was picked.
                                     if (messageviewmodel.SelectAlbumVm != null)
@@ -2245,7 +2245,7 @@ namespace SyncPhotoUI.ViewModel
                 WaitView messageView = new WaitView();
                 WaitViewModel messageviewmodel = new WaitViewModel(photoshare, _ipod.DeviceInfo.SerialNumber, messageView);
                 messageView.DataContext = messageviewmodel;
-                messageView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
+                messageView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                 messageView.ShowDialog();
             }
             else
@@ -2254,7 +2254,7 @@ namespace SyncPhotoUI.ViewModel
                 SyncProgressView progressView = new SyncProgressView();
                 SyncProgressViewModel progressViewModel = new SyncProgressViewModel(importSync, OperatingType.Import, _ipod.DeviceInfo.SerialNumber, progressView);
                 progressView.DataContext = progressViewModel;
-                progressView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
+                progressView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                 progressView.ShowDialog();
             }
         }
@@ -2378,7 +2378,7 @@ namespace SyncPhotoUI.ViewModel
                 // The dialog stays open until the chosen handler closes it through CloseMessage.
                 // Each RefreshType is tied to exactly one handler.
                 MessageView messageView = new MessageView(true);
-                messageView.Owner = (System.Windows.Window)MainWindowManager.CreateInstence().MainWindowObject;
+                messageView.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                 string strMessage = LanguageResManager.GetResourceValue("MSG_Loading");
                 MessageViewModel messageviewmodel = new MessageViewModel(strMessage);
                 messageviewmodel.IsRefreshDate = true;
