@@ -535,7 +535,7 @@ namespace SyncPhotoUI.ViewModel
             {
                 // Loading runs on a worker thread. Every change to PhotoCollection is marshalled
                 // to the UI thread because the collection is bound to the view.
-                Thread theread = new Thread(delegate()
+                Thread thread = new Thread(delegate()
                 {
                      long DeviceFree=  _ipod.DeviceInfo.TotalDataAvailable;
                      LogMessager.WriteInfo("DeviceFree:"+CommonTools.GetFileSizeString(DeviceFree, 2));
@@ -546,7 +546,7 @@ namespace SyncPhotoUI.ViewModel
                     if (PhotosList != null && PhotosList.Count > 0)
                     {
                         int photokey = 0;
-                        int num = 0;
+                        int photoIndex = 0;
                         foreach (Photo item in PhotosList)
                         {
                             if (item != null)
@@ -569,7 +569,7 @@ namespace SyncPhotoUI.ViewModel
                                 // The first photo always opens a new group, even if currtime still
                                 // holds a day key left over from an earlier load into this
                                 // instance.
-                                if (num == 0)
+                                if (photoIndex == 0)
                                 {
                                     // The header row is built from the same Photo so it carries
                                     // that day's date. Its nonzero line size, disabled item and
@@ -625,9 +625,9 @@ namespace SyncPhotoUI.ViewModel
                                         // Thumbnail bytes are read from the device one photo at a
                                         // time. A failure is logged and the row keeps the cover
                                         // placeholder.
-                                        LogMessager.WriteInfo(string.Format("Read {0} Photo Thumb", num));
+                                        LogMessager.WriteInfo(string.Format("Read {0} Photo Thumb", photoIndex));
                                         PhotoItem.ReadPhotoImage(_ipod);
-                                        LogMessager.WriteInfo(string.Format("Read {0} Photo Thumb End", num));
+                                        LogMessager.WriteInfo(string.Format("Read {0} Photo Thumb End", photoIndex));
                                         LogMessager.WriteInfo("Voluation Thum Photo");
                                         VoluationThumPhoto(photosInfoVm, PhotoItem);
                                         LogMessager.WriteInfo("Voluation Thum Photo End");
@@ -646,7 +646,7 @@ namespace SyncPhotoUI.ViewModel
 
 
                                 photokey++;
-                                num++;
+                                photoIndex++;
                             }
                         }
                     }
@@ -679,7 +679,7 @@ namespace SyncPhotoUI.ViewModel
                         CloseMessage(sender);
                     }
                 });
-                theread.Start();
+                thread.Start();
             }
             else
             {
@@ -907,9 +907,8 @@ namespace SyncPhotoUI.ViewModel
             // photo rows that have a Photo.
             if (PhotoVmHashImageList != null && PhotoVmHashImageList.Count > 0)
             {
-                foreach (PhotosInfoViewModel item in PhotoVmHashImageList)
+                foreach (PhotosInfoViewModel photoItemVm in PhotoVmHashImageList)
                 {
-                    PhotosInfoViewModel photoItemVm = item;
                     // Header rows also carry a Photo and so fall into these lists. They are
                     // skipped by their nonzero line size.
                     if (photoItemVm.IsPhotoLineHeigth == 0 && photoItemVm.IsPhotoLineWidth == 0)
@@ -925,9 +924,8 @@ namespace SyncPhotoUI.ViewModel
 
             if (PhotoVmNullImageList != null && PhotoVmNullImageList.Count > 0)
             {
-                foreach (PhotosInfoViewModel item in PhotoVmNullImageList)
+                foreach (PhotosInfoViewModel photoItemVm in PhotoVmNullImageList)
                 {
-                    PhotosInfoViewModel photoItemVm = item;
                     Photo photoItem = photoItemVm.PhotoItem;
                     if (photoItemVm.IsPhotoLineHeigth == 0 && photoItemVm.IsPhotoLineWidth == 0)
                     {
@@ -1191,7 +1189,7 @@ namespace SyncPhotoUI.ViewModel
         void photoItemVm_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only IsSelected changes update the header.
-            if (e.PropertyName.ToString() == "IsSelected")
+            if (e.PropertyName == "IsSelected")
             {
                 PhotosInfoViewModel item = sender as PhotosInfoViewModel;
                 if (item != null)
@@ -1217,14 +1215,14 @@ namespace SyncPhotoUI.ViewModel
             // header counts do not apply to it.
             if (this._photoAlbum.AllPhotoList != null &&this._photoAlbum.AllPhotoList.Count>0)
             {
-                int num = 0;
+                int photoIndex = 0;
                 foreach (Photo item in this._photoAlbum.AllPhotoList)
                 {
                     ImageAlbumItem imageAlbumitem = item.ImageItem;
                     PhotosInfoViewModel photoItemVm = new PhotosInfoViewModel();
                     // Names are positional, starting at "Photos (0)", and are not taken from the
                     // photo.
-                    photoItemVm.PhotoName ="Photos (" + num + ")";
+                    photoItemVm.PhotoName ="Photos (" + photoIndex + ")";
 
                     if (imageAlbumitem.Artwork != null)
                     {
@@ -1274,7 +1272,7 @@ namespace SyncPhotoUI.ViewModel
 
                     PhotoCollectionAddMethod(photoItemVm);
 
-                    num++;
+                    photoIndex++;
                    
                 }
 
@@ -1429,15 +1427,15 @@ namespace SyncPhotoUI.ViewModel
             if (PhotoCollection != null && PhotoCollection.Count > 0)
             {
                 LoadCount = 0;
-                int num = 0;
+                int loadCount = 0;
                 foreach (PhotosInfoViewModel item in PhotoCollection)
                 {
                     // Only rows built by LoadCDBPhotos have IpodImage, so rows loaded from Photo
                     // lists are not touched. LoadCount counts the rows visited.
                     if (item.IpodImage != null)
                     {
-                        num++;
-                        LoadCount = num;
+                        loadCount++;
+                        LoadCount = loadCount;
                         if (item.IpodImage.LargestFormat != null)
                         {
                             IPodImageFormat largestFormat = item.IpodImage.LargestFormat;
@@ -1961,8 +1959,7 @@ namespace SyncPhotoUI.ViewModel
                             string ipodID = _ipod.DeviceInfo.SerialNumber;
                             DeviceCameraControl cameraControl = DeviceCameraControl.CreateInstence();
 
-                            bool
- IsRetryDelete = false;
+                            bool IsRetryDelete = false;
                             // If the device cannot be opened, nothing is deleted. The failure
                             // block below then clears the queue and shows the error tip.
                             if (cameraControl.ExtractCurrentDevice(_ipod))
