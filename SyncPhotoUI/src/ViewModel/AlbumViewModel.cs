@@ -424,7 +424,7 @@ namespace SyncPhotoUI.ViewModel
                                 {
                                     System.Drawing.Bitmap bitm = new System.Drawing.Bitmap(img);
                                     img.Dispose();
-                                    AlbumInfoVM.AlbumCoverImg = SyncPhotoUI.Utilities.ImageHelper.TransFormBitmapSource(bitm);
+                                    AlbumInfoVM.AlbumCoverImg = ImageHelper.TransFormBitmapSource(bitm);
                                 }
                             }
                         })); 
@@ -508,7 +508,7 @@ namespace SyncPhotoUI.ViewModel
             AlbumNameView.ShowDialog();
             if (AlbumNameViewModel.IsNewAlbum)
             {
-                DateTime dtNow = System.DateTime.Now;
+                DateTime dtNow = DateTime.Now;
                 string AlbumName = AlbumNameViewModel.AlbumName;
                 string AlbumTime = dtNow.ToString("yyyy-MM-dd HH:mm:ss");
                 // The second-resolution stamp becomes both AlbumRealName and TempKey. TempKey is
@@ -620,7 +620,7 @@ namespace SyncPhotoUI.ViewModel
                 folder = CheckAlbumExist(folder);
                 // Same stamp layout as in GetDeviceSupportAlbum: year, month, day, hour, seconds,
                 // minutes.
-                string folderTime = System.DateTime.Now.ToString("yyyyMMddHHssmm");
+                string folderTime = DateTime.Now.ToString("yyyyMMddHHssmm");
                 string[] picpath = ImportPath.ToArray();
                 if (_ipod.DeviceInfo.IsAirSync)
                 {
@@ -1225,7 +1225,7 @@ namespace SyncPhotoUI.ViewModel
                         string TempFolderName = "";
                         // The stamp is year, month, day, hour, seconds, minutes, in that order. At
                         // 14:05:09 its last six digits are 140905. Fourteen digits fit in a long.
-                        long FolderTime = long.Parse(System.DateTime.Now.ToString("yyyyMMddHHssmm"));
+                        long FolderTime = long.Parse(DateTime.Now.ToString("yyyyMMddHHssmm"));
                         // The stamp is bumped until unused. A second folder in the same second gets
                         // the stamp plus 1 (…140905 becomes …140906, in the minutes field), a third
                         // plus 2, and so on.
@@ -1333,7 +1333,7 @@ namespace SyncPhotoUI.ViewModel
                 DateTime NextTime = DateTime.MinValue;
                 foreach (PhotoAlbum item in NullAlbumList)
                 {
-                    DateTime dtNow = System.DateTime.Now;
+                    DateTime dtNow = DateTime.Now;
                     if (dtNow < NextTime)
                     {
                         dtNow = NextTime;

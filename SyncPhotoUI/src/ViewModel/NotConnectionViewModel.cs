@@ -25,7 +25,7 @@ namespace SyncPhotoUI.ViewModel
         public NotConnectionViewModel()
         {
             // Starts with the step-by-step connection tips, matching the Not state.
-            this.TipsTextConent = SyncPhotoUI.Utilities.LanguageResManager.GetResourceValue("NotConnectionView_Connection_StepTips");
+            this.TipsTextConent = LanguageResManager.GetResourceValue("NotConnectionView_Connection_StepTips");
         }
 
         public void SetNotConnectionView(Rectangle rectangle)
@@ -85,33 +85,33 @@ namespace SyncPhotoUI.ViewModel
             {
                 case ConnectionState.Not:
                     {
-                        this.TipsTextConent = SyncPhotoUI.Utilities.LanguageResManager.GetResourceValue("NotConnectionView_Connection_StepTips");
+                        this.TipsTextConent = LanguageResManager.GetResourceValue("NotConnectionView_Connection_StepTips");
                         this.LoadImgVisibility = Visibility.Collapsed;
                         // The image path comes from the language resources, so each language can
                         // supply its own picture.
-                        this.ConnDeviceToPcImgPath = SyncPhotoUI.Utilities.LanguageResManager.GetResourceValue("NotConnection_notConn_Image");
+                        this.ConnDeviceToPcImgPath = LanguageResManager.GetResourceValue("NotConnection_notConn_Image");
                         break;
                     }
                 case ConnectionState.Connecting:
                     {
                         this.LoadImgVisibility = Visibility.Visible;
-                        this.TipsTextConent = SyncPhotoUI.Utilities.LanguageResManager.GetResourceValue("NotConnectionView_Connection_Connecting");
-                        this.ConnDeviceToPcImgPath = SyncPhotoUI.Utilities.LanguageResManager.GetResourceValue("NotConnection_Conn_Image");
+                        this.TipsTextConent = LanguageResManager.GetResourceValue("NotConnectionView_Connection_Connecting");
+                        this.ConnDeviceToPcImgPath = LanguageResManager.GetResourceValue("NotConnection_Conn_Image");
                         break;
                     }
                 case ConnectionState.LoadData:
                     {
-                        this.TipsTextConent = SyncPhotoUI.Utilities.LanguageResManager.GetResourceValue("NotConnectionView_Connection_LoadData");
+                        this.TipsTextConent = LanguageResManager.GetResourceValue("NotConnectionView_Connection_LoadData");
                         break;
                     }
                 case ConnectionState.PreparingView:
                     {
-                        this.TipsTextConent = SyncPhotoUI.Utilities.LanguageResManager.GetResourceValue("NotConnectionView_Connection_PreparingView");
+                        this.TipsTextConent = LanguageResManager.GetResourceValue("NotConnectionView_Connection_PreparingView");
                         break;
                     }
                 case ConnectionState.ConnectedError:
                     {
-                        this.TipsTextConent = SyncPhotoUI.Utilities.LanguageResManager.GetResourceValue("NotConnectionView_Connection_ConnectedError");
+                        this.TipsTextConent = LanguageResManager.GetResourceValue("NotConnectionView_Connection_ConnectedError");
                         break;
                     }
                 // Resets the text and hides the loading indicator, but keeps whatever image was
@@ -119,7 +119,7 @@ namespace SyncPhotoUI.ViewModel
                 default:
                     {
                         this.LoadImgVisibility = Visibility.Collapsed;
-                        this.TipsTextConent = SyncPhotoUI.Utilities.LanguageResManager.GetResourceValue("NotConnectionView_Connection_StepTips");
+                        this.TipsTextConent = LanguageResManager.GetResourceValue("NotConnectionView_Connection_StepTips");
                         break;
                     }
             }

@@ -540,7 +540,7 @@ namespace SyncPhotoUI.ViewModel
                      long DeviceFree=  _ipod.DeviceInfo.TotalDataAvailable;
                      LogMessager.WriteInfo("DeviceFree:"+CommonTools.GetFileSizeString(DeviceFree, 2));
                      LogMessager.WriteInfo("Photo Total Count:" + _photos.Count);
-                     LogMessager.WriteInfo("Load Photo Time:" + System.DateTime.Now);
+                     LogMessager.WriteInfo("Load Photo Time:" + DateTime.Now);
                     List<Photo> PhotosList = _photos.OrderByDescending(p => p.CaptureTime).ToList();
 
                     if (PhotosList != null && PhotosList.Count > 0)
@@ -650,10 +650,10 @@ namespace SyncPhotoUI.ViewModel
                             }
                         }
                     }
-                    System.Diagnostics.Debug.WriteLine("Load Photo Time End:" +System.DateTime. Now);
+                    System.Diagnostics.Debug.WriteLine("Load Photo Time End:" +DateTime.Now);
                     // Tips and group counts are computed only after the loop, once every row is in
                     // the collection.
-                    LogMessager.WriteInfo("Load Photo End Time:" + System.DateTime.Now);
+                    LogMessager.WriteInfo("Load Photo End Time:" + DateTime.Now);
                      //加载统计信息
                      StatisticsTipsText();
                      //计算每时间段的照片个数
@@ -717,7 +717,7 @@ namespace SyncPhotoUI.ViewModel
                 Action action = delegate
                 {
                     //将照片对象添加到集合中
-                    Application.Current.Dispatcher.Invoke(new Action(delegate { this.PhotoCollection.Add(photoItemVm); }), System.Windows.Threading.DispatcherPriority.SystemIdle, null);
+                    Application.Current.Dispatcher.Invoke(new Action(delegate { this.PhotoCollection.Add(photoItemVm); }), DispatcherPriority.SystemIdle, null);
                 };
                 action();
 
@@ -1498,7 +1498,7 @@ namespace SyncPhotoUI.ViewModel
             if (this._frameShow == FrameShowControl.Photos)
             {
                 ViewProcessAnimation animation = new ViewProcessAnimation();
-                animation.StartAnimation(SyncPhotoUI.Animation.AnimationType.fade, Animation.SliderToView.DeviceView, Animation.SliderToView.PhotosView);
+                animation.StartAnimation(AnimationType.fade, SliderToView.DeviceView, SliderToView.PhotosView);
 
                 //判断是否需要重新加载设备数据
                 if (IsRefreshDevice)
@@ -1544,7 +1544,7 @@ namespace SyncPhotoUI.ViewModel
         /// <param name="e"></param>
         private void UpdateDeviceContentTick(object sender, EventArgs e)
         {
-            System.Windows.Threading.DispatcherTimer timer = sender as System.Windows.Threading.DispatcherTimer;
+            DispatcherTimer timer = sender as DispatcherTimer;
             timer.Stop();
             PhotoFrameViewModel photoframevm = PhotoViewManager.CreateInstence().PhotoFrameVM;
             if (photoframevm != null)

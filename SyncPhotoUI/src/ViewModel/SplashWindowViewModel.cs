@@ -144,7 +144,7 @@ namespace SyncPhotoUI.ViewModel
         private void OpenDeviceListener()
         {
             mainwindow = new MainWindow();          
-            SyncPhotoUI.Utilities.MainWindowManager.CreateInstence().MainWindowObject = mainwindow;
+            MainWindowManager.CreateInstence().MainWindowObject = mainwindow;
 
             MainWindowVm = new MainWindowViewModel(mainwindow, this);
             MainWindowVm.MonitorMethod();

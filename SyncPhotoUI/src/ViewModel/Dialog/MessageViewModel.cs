@@ -442,13 +442,13 @@ namespace SyncPhotoUI.ViewModel.Dialog
             switch (errLevel)
             {
                 case ErrorLevelEnum.ERR_LEVEL_CONFIRM:
-                    System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                     }));
                     break;
                 case ErrorLevelEnum.ERR_LEVEL_WARNING:
                 case ErrorLevelEnum.ERR_LEVEL_ERROR:
-                    System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                     }));
                     break;

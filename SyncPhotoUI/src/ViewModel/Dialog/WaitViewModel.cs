@@ -39,7 +39,7 @@ namespace SyncPhotoUI.ViewModel.Dialog
         public WaitView ProgressViewObject = null;
         private MessageView MV = null;
 
-        private System.Windows.Threading.DispatcherTimer _timer = new System.Windows.Threading.DispatcherTimer();
+        private DispatcherTimer _timer = new DispatcherTimer();
 
         public WaitViewModel(PhotoProgress progress, string Identify, WaitView progressViewObject)
         {
