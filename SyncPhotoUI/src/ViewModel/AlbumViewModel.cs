@@ -35,7 +35,7 @@ namespace SyncPhotoUI.ViewModel
     {
         private PhotoFrameViewModel _photoFrameVm;
         private IPod _ipod = null;
-        private List<PhotoAlbum> _photoAlbum = null;
+        private List<PhotoAlbum> _photoAlbumList = null;
         private BitmapImage _coverImage = null;
         /// <summary>
         /// Tiles of synced albums sent for deletion. DeletePhoto_RefreshEvent reloads the menu only
@@ -187,7 +187,7 @@ namespace SyncPhotoUI.ViewModel
         public AlbumViewModel(IPod iPod,List<PhotoAlbum> AlbumList,PhotoFrameViewModel photoFrameVm)
         {
             _ipod = iPod;
-            _photoAlbum = AlbumList;
+            _photoAlbumList = AlbumList;
             _photoFrameVm = photoFrameVm;
             // The default cover must be set before GetAlbumList, since every tile starts with it.
             _coverImage = PhotoViewManager.CreateInstence().CoverBitmapImg;
@@ -204,7 +204,7 @@ namespace SyncPhotoUI.ViewModel
         public void UpdatePhotoAlbumList(List<PhotoAlbum> AlbumList)
         {
             // Replaces the source list only; the tiles stay as they are until a reload.
-            _photoAlbum = AlbumList;
+            _photoAlbumList = AlbumList;
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace SyncPhotoUI.ViewModel
         /// <param name="PhotoAlbumList"></param>
         public void ReLoadAlbumList(List<PhotoAlbum> PhotoAlbumList)
         {
-            _photoAlbum = PhotoAlbumList;
+            _photoAlbumList = PhotoAlbumList;
             GetAlbumList();
         }
         public void ReLoadAlbumList()
@@ -246,10 +246,10 @@ namespace SyncPhotoUI.ViewModel
         {
             List<PhotoAlbum> TempPhotoAlbumList;
             List<PhotoAlbum> PhotoAlbumList;
-            if (_photoAlbum != null && _photoAlbum.Count > 0)
+            if (_photoAlbumList != null && _photoAlbumList.Count > 0)
             {
                 // Only these three album types get a tile; other types in the list are left out.
-                TempPhotoAlbumList = _photoAlbum.FindAll(p => p.Type ==PhotoAlbumType.LibraryAlbum || p.Type == PhotoAlbumType.UserAlbum || p.Type == PhotoAlbumType.UserAdSiroAlbum);
+                TempPhotoAlbumList = _photoAlbumList.FindAll(p => p.Type ==PhotoAlbumType.LibraryAlbum || p.Type == PhotoAlbumType.UserAlbum || p.Type == PhotoAlbumType.UserAdSiroAlbum);
                 if (TempPhotoAlbumList!=null && TempPhotoAlbumList.Count>0)
                 {
                     // Largest albums come first, by photo count. AirSync user-created albums are
@@ -524,7 +524,7 @@ namespace SyncPhotoUI.ViewModel
                 PhotoAlbum.TempKey = AlbumRealName;
                 // The album is added to the in-memory list and shown at once with the default
                 // cover, before anything is written to the device.
-                _photoAlbum.Add(PhotoAlbum);
+                _photoAlbumList.Add(PhotoAlbum);
 
                 AlbumInfoViewModel AlbumInfoVM = new AlbumInfoViewModel();
                 AlbumInfoVM.AlbumTitle = PhotoAlbum.Title;
@@ -555,7 +555,7 @@ namespace SyncPhotoUI.ViewModel
                     List<PhotoAlbum> PhotoAlbumList = _ipod.GetPhotoAlbumList();
                     if (PhotoAlbumList != null && PhotoAlbumList.Count > 0)
                     {
-                        _photoAlbum = PhotoAlbumList;
+                        _photoAlbumList = PhotoAlbumList;
                         GetAlbumList();
                     }
                 }
@@ -950,9 +950,8 @@ namespace SyncPhotoUI.ViewModel
                                     if (NullAlbumList != null && NullAlbumList.Count() > 0)
                                     {
                                         List<string> TempPhotoKey = new List<string>();
-                                        foreach (AlbumInfoViewModel item1 in NullAlbumList)
+                                        foreach (AlbumInfoViewModel itemVm in NullAlbumList)
                                         {
-                                            AlbumInfoViewModel itemVm = item1 as AlbumInfoViewModel;
                                             TempPhotoKey.Add(itemVm.TempKey);
                                         }
 
@@ -978,9 +977,8 @@ namespace SyncPhotoUI.ViewModel
                                     {
                                         Dictionary<int, List<int>> DeleteAlbumPhotoList = new Dictionary<int, List<int>>();
 
-                                        foreach (AlbumInfoViewModel item in SyncAlbumList)
+                                        foreach (AlbumInfoViewModel itemVm in SyncAlbumList)
                                         {
-                                            AlbumInfoViewModel itemVm = item as AlbumInfoViewModel;
                                             // Kind 2 tiles are skipped here, which is what lets a
                                             // mixed selection go ahead after the
                                             // album_delete_tips1 message. They are not added to
@@ -1039,14 +1037,14 @@ namespace SyncPhotoUI.ViewModel
                             bool isDelete = CommonTools.MessageWarn(message);
                             if (isDelete)
                             {
-                                MessageView message1 = new MessageView();
-                                message1.Owner = MainWindowManager.CreateInstence().MainWindowObject;
+                                MessageView messageview = new MessageView();
+                                messageview.Owner = MainWindowManager.CreateInstence().MainWindowObject;
                                 string LoadingData = LanguageResManager.GetResourceValue("MSG_DeletingDate");
                                 MessageViewModel messagevm = new MessageViewModel(LoadingData);
                                 messagevm.IsRefreshDate = true;
                                 messagevm.RefreshEvent += new MessageViewModel.RefreshEventHandler(message_DeletingEvent);
-                                message1.DataContext = messagevm;
-                                message1.ShowDialog();
+                                messageview.DataContext = messagevm;
+                                messageview.ShowDialog();
                                 IsDeleting = true;
                             }
                         }
@@ -1376,8 +1374,8 @@ namespace SyncPhotoUI.ViewModel
 
         private void DeletePhotosRefreshContent()
         {
-            // Without _photoAlbum, no dialog is shown.
-            if (_ipod != null && _photoAlbum != null)
+            // Without _photoAlbumList, no dialog is shown.
+            if (_ipod != null && _photoAlbumList != null)
             {                
                 MessageView messageview = new MessageView();
                 messageview.Owner = MainWindowManager.CreateInstence().MainWindowObject;
@@ -1436,7 +1434,7 @@ namespace SyncPhotoUI.ViewModel
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
                         _photoFrameVm.ReLoadMenu(true);
-                        _photoAlbum = _photoFrameVm._photoAlbumList;
+                        _photoAlbumList = _photoFrameVm._photoAlbumList;
                         ReLoadAlbumList();
                     }));
                 }
@@ -1448,7 +1446,7 @@ namespace SyncPhotoUI.ViewModel
                     {
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            _photoAlbum = PhotoAlbumList;
+                            _photoAlbumList = PhotoAlbumList;
                             _photoFrameVm._photoAlbumList = PhotoAlbumList;
                             _photoFrameVm.ReLoadMenu(true);
                             AlbumCollection.Clear();
