@@ -282,10 +282,10 @@ namespace SyncPhotoUI.ViewModel.Window
                                     bodyContent = string.Format(LanguageResManager.GetResourceValue("SupportWindow_SendEmail_Fail_body"), "\r\n");
                                     // The fallback opens the default mail client with the subject and
                                     // the failure body already filled in.
-                                    String STR = "mailto:logfile@vendor.example?subject=" + Uri.EscapeDataString(subject) + "&body=" + Uri.EscapeDataString(bodyContent);
+                                    String mailtoUrl = "mailto:logfile@vendor.example?subject=" + Uri.EscapeDataString(subject) + "&body=" + Uri.EscapeDataString(bodyContent);
                                     // The archive path goes in the parameters argument. A show command
                                     // of 1 is SW_SHOWNORMAL.
-                                    ShellExecute(_windowIntPtr, "open", STR, pathzip, null, 1);
+                                    ShellExecute(_windowIntPtr, "open", mailtoUrl, pathzip, null, 1);
 
                                     // This opens the folder holding logfile.zip, so the user can find
                                     // the archive and attach it by hand.
@@ -499,14 +499,14 @@ namespace SyncPhotoUI.ViewModel.Window
                 foreach (var folder in folders)
                 {
                     string[] filePath = Directory.GetFiles(folder);
-                    string[] folders1 = Directory.GetDirectories(folder);
+                    string[] subfolders = Directory.GetDirectories(folder);
                     if (filePath != null && filePath.Length > 0)
                     {
                         CleanFiles(filePath);
                     }
-                    if (folders1 != null && folders1.Length > 0)
+                    if (subfolders != null && subfolders.Length > 0)
                     {
-                        CleanFolder(folders1);
+                        CleanFolder(subfolders);
                     }
                     Directory.Delete(folder);
                 }
@@ -1013,8 +1013,7 @@ namespace SyncPhotoUI.ViewModel.Window
         /// <returns></returns>
         private string GetRoamingCatalogue()
         {
-            string roamingCatalogue = ToolsHelper.Tool.CommonTools.GetAPPDATAPath();
-            return roamingCatalogue;
+            return ToolsHelper.Tool.CommonTools.GetAPPDATAPath();
         }
 
         private void CreateFolder(string FolderPath)
@@ -1048,11 +1047,11 @@ namespace SyncPhotoUI.ViewModel.Window
                     {
                         File.Delete(writePath);
                     }
-                    string str = fileBuilder.ToString();
+                    string report = fileBuilder.ToString();
                     // StreamWriter writes UTF-8 by default. WriteLine adds a line break after the
                     // report.
                     StreamWriter file = new StreamWriter(writePath, false);
-                    file.WriteLine(str);
+                    file.WriteLine(report);
                     file.Close();
                     // Listing the report here is what makes ZipList non-empty even when no log
                     // files were copied.
@@ -1077,14 +1076,14 @@ namespace SyncPhotoUI.ViewModel.Window
                 if (File.Exists(configPath))
                 {
                     StreamReader file = new StreamReader(configPath);
-                    string text = "";
+                    string line = "";
                     // Empty lines are skipped. A read error is swallowed, and whatever lines were
                     // read so far are returned.
-                    while (text != null)
+                    while (line != null)
                     {
-                        text = file.ReadLine();
-                        if (text != null && !text.Equals(""))
-                            fileinfo.Add(text);
+                        line = file.ReadLine();
+                        if (line != null && !line.Equals(""))
+                            fileinfo.Add(line);
                     }
                     file.Close();
                 }
