@@ -158,7 +158,6 @@ namespace SyncPhotoUI.ViewModel.Window
                 {
                     if (!String.IsNullOrEmpty(path))
                     {
-                        Action refreshUI = null;
                         PerviewImageInfo perviewItem = new PerviewImageInfo();
                         // The handler is attached before IsSelected is set, so the default true
                         // already counts toward SelectTotal.
@@ -179,7 +178,7 @@ namespace SyncPhotoUI.ViewModel.Window
                             //释放文件流
                             fs.Close();
                             //添加图片
-                            Application.Current.Dispatcher.Invoke(refreshUI = delegate
+                            Application.Current.Dispatcher.Invoke((Action)delegate
                             {
                                 // Dispatcher.Invoke is synchronous, so the item is already in the
                                 // bound collection when the next path is read and when the
@@ -223,7 +222,7 @@ namespace SyncPhotoUI.ViewModel.Window
                     {
                         item.Resolution = image.Width + " X " + image.Height;
                         //源图片裁剪
-                        Image tempimage = null; ;
+                        Image tempimage = null;
                         // The square side is the shorter edge. For example, 4000 X 3000 gives a
                         // 3000 X 3000 crop ("H"), and 3000 X 4000 gives the same size ("W").
                         if (image.Width > image.Height)
@@ -265,24 +264,24 @@ namespace SyncPhotoUI.ViewModel.Window
         /// <param name="formatHeigth">高度</param>
         /// <param name="pixelformat">像素格式</param>
         /// <param name="cuttype">H:宽度大于高度，按高度居中裁剪  W:其余情况，按宽度居中裁剪</param>
-        public System.Drawing.Image GenerateResizedImage(System.Drawing.Image originalImage, int formatWidth, int formatHeigth, PixelFormat pixelformat, string cuttype)//裁剪图片
+        public Image GenerateResizedImage(Image originalImage, int formatWidth, int formatHeigth, PixelFormat pixelformat, string cuttype)//裁剪图片
         {
-            Bitmap b = null;
+            Bitmap bitmap = null;
             try
             {
                 // Draws a centred square cut of originalImage into a new bitmap of the given size.
                 // It always disposes originalImage, and it returns null on any exception.
                 int newWidth = formatWidth;
                 int newHeigth = formatHeigth;
-                b = new Bitmap(newWidth, newHeigth, pixelformat);
-                Graphics g = Graphics.FromImage(b);
+                bitmap = new Bitmap(newWidth, newHeigth, pixelformat);
+                Graphics g = Graphics.FromImage(bitmap);
                 g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                 g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-                using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Black)) g.DrawRectangle(pen, 0, 0, b.Width, b.Height);
+                using (Pen pen = new Pen(Color.Black)) g.DrawRectangle(pen, 0, 0, bitmap.Width, bitmap.Height);
                 int saveWidth = newWidth;
                 int saveHeigth = newHeigth;
-                System.Drawing.Rectangle Rect = new System.Drawing.Rectangle(0, 0, saveWidth, saveHeigth);
+                Rectangle Rect = new Rectangle(0, 0, saveWidth, saveHeigth);
                 // The black fill shows only where the source does not cover the target.
                 // Format16bppRgb555 has no alpha channel.
                 g.FillRectangle(Brushes.Black, 0, 0, newWidth, newWidth);
@@ -312,14 +311,14 @@ namespace SyncPhotoUI.ViewModel.Window
                     copyCutSize = originalImage.Width;
                     copyAreaHeigth = originalImage.Width * saveHeigth / saveWidth;
                 }
-                g.DrawImage(originalImage, Rect, new System.Drawing.Rectangle(copyAreaX, copyAreaY, copyCutSize, copyAreaHeigth), System.Drawing.GraphicsUnit.Pixel);
+                g.DrawImage(originalImage, Rect, new Rectangle(copyAreaX, copyAreaY, copyCutSize, copyAreaHeigth), GraphicsUnit.Pixel);
                 g.Dispose();
                 originalImage.Dispose();
-                return b;
+                return bitmap;
             }
             catch (Exception)
             {
-                if (b != null) b.Dispose();
+                if (bitmap != null) bitmap.Dispose();
                 originalImage.Dispose();
                 return null;
             }
@@ -328,16 +327,16 @@ namespace SyncPhotoUI.ViewModel.Window
         /// <summary>
         /// 图片缩放
         /// </summary>
-        private System.Drawing.Bitmap SuchAsScalingImage(System.Drawing.Image originalImage, int scalwidth, int scalheight)//图片缩放
+        private Bitmap SuchAsScalingImage(Image originalImage, int scalwidth, int scalheight)//图片缩放
         {
             // Stretches the whole input to scalwidth X scalheight. A square input keeps its
             // proportions. The input is disposed here, and any error from that dispose is ignored.
-            Bitmap b = new Bitmap(scalwidth, scalheight, PixelFormat.Format16bppRgb555);
-            Graphics g = Graphics.FromImage(b);
+            Bitmap bitmap = new Bitmap(scalwidth, scalheight, PixelFormat.Format16bppRgb555);
+            Graphics g = Graphics.FromImage(bitmap);
             g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.High;
-            using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.White)) g.DrawRectangle(pen, 0, 0, scalwidth, scalheight);
+            using (Pen pen = new Pen(Color.White)) g.DrawRectangle(pen, 0, 0, scalwidth, scalheight);
             Rectangle source = new Rectangle(0, 0, scalwidth, scalheight);
             g.DrawImage(originalImage, source, new Rectangle(0, 0, originalImage.Width, originalImage.Height), GraphicsUnit.Pixel);
             g.Dispose();
@@ -349,7 +348,7 @@ namespace SyncPhotoUI.ViewModel.Window
             {
             }
 
-            return b;
+            return bitmap;
         }
 
 
@@ -362,7 +361,7 @@ namespace SyncPhotoUI.ViewModel.Window
                 IntPtr hBitmap = bitMap.GetHbitmap();
                 bmpSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                 IntPtr.Zero, Int32Rect.Empty,
-                System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                BitmapSizeOptions.FromEmptyOptions());
                 ImageHelper.DeleteObject(hBitmap);
                 bitMap.Dispose();
                 bitMap = null;
@@ -370,13 +369,13 @@ namespace SyncPhotoUI.ViewModel.Window
             return bmpSource;
         }
 
-        private System.Drawing.Image BitmapFromatImage(Bitmap Bi)
+        private Image BitmapFromatImage(Bitmap bitmap)
         {
-            System.IO.MemoryStream ms = new System.IO.MemoryStream();
-            Bi.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-            System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
+            MemoryStream ms = new MemoryStream();
+            bitmap.Save(ms, ImageFormat.Png);
+            Image img = Image.FromStream(ms);
             ms.Dispose();
-            Bi.Dispose();
+            bitmap.Dispose();
 
             return img;
         }
@@ -409,10 +408,10 @@ namespace SyncPhotoUI.ViewModel.Window
             if (PhotoCollection != null)
             {
                 // Only the checked items are collected.
-                IEnumerable<PerviewImageInfo> ie = PhotoCollection.Where(p => p.IsSelected == true);
-                if (ie != null && ie.Count() > 0)
+                IEnumerable<PerviewImageInfo> selectedItems = PhotoCollection.Where(p => p.IsSelected == true);
+                if (selectedItems != null && selectedItems.Count() > 0)
                 {
-                    foreach (PerviewImageInfo item in ie)
+                    foreach (PerviewImageInfo item in selectedItems)
                     {
                         list.Add(item.ImgPath);
                     }
