@@ -166,7 +166,7 @@ namespace SyncPhotoUI.ViewModel {
                 IEnumerable<AlbumMenuViewModel> list;
                 if (IsMyAlbum)
                 {
-                    list = this.AlbumMenuCollection.Where<AlbumMenuViewModel>(a => a.AlbumType == PhotoAlbumType.None);
+                    list = this.AlbumMenuCollection.Where(a => a.AlbumType == PhotoAlbumType.None);
                     if (list != null && list.Count() > 0)
                     {
                         AlbumMenuViewModel albumMenu = list.First();
@@ -179,7 +179,7 @@ namespace SyncPhotoUI.ViewModel {
                 }
                 else
                 {
-                    list = this.AlbumMenuCollection.Where<AlbumMenuViewModel>(a => a.AlbumKey == _albumKey);
+                    list = this.AlbumMenuCollection.Where(a => a.AlbumKey == _albumKey);
                     if (list != null && list.Count() > 0)
                     {
                         AlbumMenuViewModel albumMenu = list.First();
@@ -237,7 +237,7 @@ namespace SyncPhotoUI.ViewModel {
                     // PhotoAlbumControl keeps its previous content.
                     if (_photoAlbumList != null && _photoAlbumList.Count > 0)
                     {
-                        photoAlbumItem = _photoAlbumList.FirstOrDefault<PhotoAlbum>(a => a.Key == _albumKey);
+                        photoAlbumItem = _photoAlbumList.FirstOrDefault(a => a.Key == _albumKey);
                         if (photoAlbumItem != null && photoAlbumItem.AllPhotoList != null)
                         {
                             photoView = new PhotosView(_ipod);
@@ -251,7 +251,7 @@ namespace SyncPhotoUI.ViewModel {
                             }
                             else
                             {
-                                List<ImobiePodLib.Parsers.Photo.Photo> PhotoList = photoAlbumItem.AllPhotoList;
+                                List<Photo> PhotoList = photoAlbumItem.AllPhotoList;
 
                                 //加载CDB的文件
                                 photosvm = new PhotosViewModel(_ipod, PhotoList, photoAlbumItem, DeviceVm, photoView);
@@ -380,15 +380,15 @@ namespace SyncPhotoUI.ViewModel {
                     AlbumMenuViewModel albumMenuVm = new AlbumMenuViewModel();
                     albumMenuVm.AlbumKey = photoAlbum.Key;
 
-                    if (photoAlbum.Type.ToString() == PhotoAlbumType.PhotoLibrary.ToString())
+                    if (photoAlbum.Type == PhotoAlbumType.PhotoLibrary)
                     {
                         albumMenuVm.AlbumName = LanguageResManager.GetResourceValue("AllPhoto_Album_Name");
                     }
-                    else if (photoAlbum.Type.ToString() == PhotoAlbumType.CameraRoll.ToString())
+                    else if (photoAlbum.Type == PhotoAlbumType.CameraRoll)
                     {
                         albumMenuVm.AlbumName = LanguageResManager.GetResourceValue("CameraRoll_Album_Name");
                     }
-                    else if (photoAlbum.Type.ToString() == PhotoAlbumType.PhotoStream.ToString())
+                    else if (photoAlbum.Type == PhotoAlbumType.PhotoStream)
                     {
                         albumMenuVm.AlbumName = LanguageResManager.GetResourceValue("PhotoStream_Album_Name");
                     }
