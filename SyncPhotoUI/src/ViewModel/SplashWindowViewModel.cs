@@ -161,13 +161,13 @@ namespace SyncPhotoUI.ViewModel
 
         private void ListenerTick(Object sender, EventArgs e)
         {
-            DispatcherTimer Temptimer = sender as DispatcherTimer;
+            DispatcherTimer timer = sender as DispatcherTimer;
             // Ticks come every _timelength (1) second and _timevalues counts them, so ticks 1 to 3
             // check for a device and the fourth, about 4 seconds in, gives up.
             if (_timevalues == 3)
             {
                 LoadTips = "Not found Device...";
-                Temptimer.Stop();
+                timer.Stop();
                 // This holds the UI thread for half a second before the main window is shown.
                 Thread.Sleep(500);
                 HideSplashWindowOpenMainWindow();
@@ -180,7 +180,7 @@ namespace SyncPhotoUI.ViewModel
                 // open the main window itself.
                 if (MainWindowVm.IsDeviceConnMessage == true)
                 {
-                    Temptimer.Stop();
+                    timer.Stop();
                     LoadTips = LanguageResManager.GetResourceValue("NotConnectionView_Connection_Connecting");
                     MainWindowVm.WaitLoadIpod = true;
                 }

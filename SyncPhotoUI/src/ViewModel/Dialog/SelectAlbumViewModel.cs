@@ -21,7 +21,7 @@ namespace SyncPhotoUI.ViewModel.Dialog
             get
             {
                 // Each read returns a new RelayCommand wired to ButtonCommandMethod.
-                return new RelayCommand(new Action<object>(param => this.ButtonCommandMethod()));
+                return new RelayCommand(param => this.ButtonCommandMethod());
             }
             set
             {

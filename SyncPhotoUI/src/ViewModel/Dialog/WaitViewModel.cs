@@ -37,7 +37,7 @@ namespace SyncPhotoUI.ViewModel.Dialog
         private string _identify = "";
 
         public WaitView ProgressViewObject = null;
-        private MessageView MV = null;
+        private MessageView _messageView = null;
 
         private DispatcherTimer _timer = new DispatcherTimer();
 
@@ -106,8 +106,8 @@ namespace SyncPhotoUI.ViewModel.Dialog
                     // above still applies.
                     try
                     {
-                        if (MV!=null)
-                            MV.Close();
+                        if (_messageView!=null)
+                            _messageView.Close();
                         ProgressViewObject.Close();
                     }
                     catch { }
