@@ -422,9 +422,9 @@ namespace SyncPhotoUI.ViewModel
                                 // TransFormBitmapSource disposes the copy; the image is disposed here.
                                 if (img != null)
                                 {
-                                    System.Drawing.Bitmap bitm = new System.Drawing.Bitmap(img);
+                                    System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(img);
                                     img.Dispose();
-                                    AlbumInfoVM.AlbumCoverImg = ImageHelper.TransFormBitmapSource(bitm);
+                                    AlbumInfoVM.AlbumCoverImg = ImageHelper.TransFormBitmapSource(bitmap);
                                 }
                             }
                         })); 
@@ -484,8 +484,8 @@ namespace SyncPhotoUI.ViewModel
 
         private void UpdateDeviceContentTick(object sender, EventArgs e)
         {
-            DispatcherTimer dt = sender as DispatcherTimer;
-            dt.Stop();
+            DispatcherTimer timer = sender as DispatcherTimer;
+            timer.Stop();
             PhotoFrameViewModel pfVM = PhotoViewManager.CreateInstence().PhotoFrameVM;
             if (pfVM != null && pfVM.DeviceVm != null)
             {
@@ -1111,7 +1111,7 @@ namespace SyncPhotoUI.ViewModel
             if (_photoFrameVm != null && AlbumCollection != null && AlbumCollection.Count > 0 && AlbumKey != 0)
             {
                 PhotosView view = null;
-                PhotoViewManager PVM = PhotoViewManager.CreateInstence();
+                PhotoViewManager viewManager = PhotoViewManager.CreateInstence();
                 IEnumerable<AlbumInfoViewModel> SearchList = AlbumCollection.Where(a => a.AlbumKey == AlbumKey);
                 if (SearchList != null && SearchList.Count() > 0)
                 {
@@ -1121,9 +1121,9 @@ namespace SyncPhotoUI.ViewModel
                     // PhotoAlbumImage.
                     if (photoAlbumItem != null && photoAlbumItem.AllPhotoList != null)
                     {
-                        if (PVM.PhotosDictionary.ContainsKey(AlbumKey))
+                        if (viewManager.PhotosDictionary.ContainsKey(AlbumKey))
                         {
-                            view = PVM.PhotosDictionary[AlbumKey];
+                            view = viewManager.PhotosDictionary[AlbumKey];
                             PhotosViewModel photosVm = view.DataContext as PhotosViewModel;
                             if (photosVm != null)
                             {
@@ -1145,7 +1145,7 @@ namespace SyncPhotoUI.ViewModel
                                 photosvm = new PhotosViewModel(_ipod, PhotoList, photoAlbumItem, this, view);
                             }                            
                             view.DataContext = photosvm;
-                            PVM.AddAlbumAndPhotos(AlbumKey, view);
+                            viewManager.AddAlbumAndPhotos(AlbumKey, view);
                             _photoFrameVm.PhotoAlbumControl = view;
 
                             MessageView message = new MessageView(true);

@@ -1258,10 +1258,10 @@ namespace SyncPhotoUI.ViewModel
                         if (photoItemVm.IpodImage.LargestFormat != null)
                         {
                             //大图路径
-                            IPodImageFormat pod=  photoItemVm.IpodImage.LargestFormat;
-                            if (pod != null)
+                            IPodImageFormat largestFormat=  photoItemVm.IpodImage.LargestFormat;
+                            if (largestFormat != null)
                             {
-                                System.Drawing.Bitmap podBitmap=   pod.LoadFromFile();
+                                System.Drawing.Bitmap podBitmap=   largestFormat.LoadFromFile();
                                 if(podBitmap!=null)
                                 {
                                     photoItemVm.ThumbPhoto = ImageHelper.TransFormBitmapSource(podBitmap);
