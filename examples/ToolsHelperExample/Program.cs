@@ -8,7 +8,7 @@ using ToolsHelper.Tool;
 namespace ToolsHelperExample
 {
     /// <summary>
-    /// Calls the ToolsHelper jobs the way the program does. Usage: ToolsHelperExample.exe [licence key]
+    /// Calls ToolsHelper the way the program does. Usage: ToolsHelperExample.exe [licence key]
     /// </summary>
     internal class Program
     {
